@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using DorteTia;
+using Microsoft.VisualC;
+
+namespace DorteTia
+{
+    /// <summary>
+    /// A target agent: holds the native entity and context handles, the session, and a map of
+    /// pending requests by request id.
+    /// </summary>
+    public class SNMPRemoteAgent : IDisposable
+    {
+        internal unsafe void* GetCommunityHandle()
+        {
+            void* h = null;
+
+            h = _hEntity;
+            return h;
+        }
+
+        internal unsafe void* GetContextHandle()
+        {
+            void* h = null;
+
+            h = _hContext;
+            return h;
+        }
+
+        internal SNMPSession GetSession()
+        {
+            SNMPSession session = null;
+
+            session = _session;
+            return session;
+        }
+
+        /// <summary>
+        /// Adding to or removing from the map takes no lock here, unlike Get and OnDispose.
+        /// </summary>
+        internal void AddToRequestMap(int id, SNMPRequest request)
+        {
+            _requests[id] = request;
+        }
+
+        internal void RemoveFromRequestMap(int id)
+        {
+            _requests.Remove(id);
+        }
+
+        internal SNMPRequest Get(int id)
+        {
+            SNMPRequest rv = null;
+
+            Monitor.Enter(_requests);
+            try {
+                if (_requests.ContainsKey(id)) {
+                    rv = _requests[id];
+                }
+                else {
+                    rv = null;
+                }
+            }
+            finally {
+                Monitor.Exit(_requests);
+            }
+            return rv;
+        }
+
+        /// <summary>
+        /// Only ids still present in the map are cancelled with the session, so repeated cancels of
+        /// the same id are harmless.
+        /// </summary>
+        internal unsafe void Cancel(int id)
+        {
+            SNMPRequest request = null;
+
+            request = Get(id);
+            if (request != null) {
+                Module1.SnmpCancelMsg(this._session._hSession, id);
+                RemoveFromRequestMap(id);
+            }
+        }
+
+        /// <summary>
+        /// Releases native handles once, disposes the session only if this agent owns it, then
+        /// cancels pending requests.
+        /// </summary>
+        unsafe void OnDispose()
+        {
+            IDisposable disposable;
+            System.Collections.Generic.KeyValuePair<int, SNMPRequest> entry;
+
+            if (_isInitialized) {
+                _session.UnregisterRemoteAgent(this);
+                Module1.SnmpFreeContext(_hContext);
+                Module1.SnmpFreeEntity(_hEntity);
+                _isInitialized = false;
+            }
+            if ((_mySession) && (_session != null)) {
+                disposable = (System.IDisposable) _session;
+                if (disposable != null) {
+                    disposable.Dispose();
+                }
+                _session = null;
+            }
+            // Monitor is reentrant, so Cancel's Get can take the same lock while this loop holds
+            // it.
+            Monitor.Enter(_requests);
+            try {
+                Dictionary<int, SNMPRequest>.Enumerator e = _requests.GetEnumerator();
+                while (e.MoveNext()) {
+                    entry = e.Current;
+                    Cancel(entry.Key);
+                }
+            }
+            finally {
+                Monitor.Exit(_requests);
+            }
+        }
+
+        public string Name()
+        {
+            string rv = null;
+
+            rv = _name;
+            return rv;
+        }
+
+        public string Community()
+        {
+            string rv = null;
+
+            rv = _community;
+            return rv;
+        }
+
+        public string GetDisplayInformation()
+        {
+            uint port;
+            System.Text.StringBuilder s = null;
+            string rv = null;
+
+            s = new System.Text.StringBuilder();
+            // Port 0 is left out of the display text.
+            if (0 != this._port) {
+                port = this._port;
+                s.Append("Remote Agent ").Append(_name).Append(":").Append(port.ToString()).Append(" ").Append(_community);
+            }
+            else {
+                s.Append("Remote Agent ").Append(_name).Append(" ").Append(_community);
+            }
+            rv = s.ToString();
+            return rv;
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing) {
+                this.OnDispose();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        internal string _name;
+        internal string _community;
+        internal uint _port;
+        internal bool _isInitialized;
+        internal bool _mySession;
+        internal SNMPSession _session;
+        internal unsafe void* _hEntity;
+        internal unsafe void* _hContext;
+        internal Dictionary<int, SNMPRequest> _requests;
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml.Serialization;
+namespace DorteTia
+{
+    public class SNMPRemoteAgents : IDisposable
+    {
+        internal List<SNMPRemoteAgent> _agents;
+
+        public SNMPRemoteAgents()
+        { 
+            _agents=new System.Collections.Generic.List<SNMPRemoteAgent>();
+        }
+        /// <summary>
+        /// Only empties the list and does not dispose the agents; Dispose relies on this, so
+        /// disposing the collection leaves agent cleanup to Clear.
+        /// </summary>
+        private void InternalCtor()
+        {
+            _agents.Clear();
+        }
+        public void Add(String name, String community, uint port, SNMPSession session)
+        {
+            SNMPRemoteAgent remoteAgent = new SNMPRemoteAgent(name, community, port, session);
+            _agents.Add(remoteAgent);
+        }
+        
+        public int Count()
+        {
+            int retVal =_agents.Count;
+            return retVal;
+        }
+
+        public SNMPRemoteAgent Get(int i)
+        {
+            SNMPRemoteAgent retVal = (SNMPRemoteAgent)_agents[i];
+            return retVal;
+        }
+
+        /// <summary>
+        /// Disposes every agent before emptying the list, so agents taken out earlier through Get
+        /// must not be used afterwards.
+        /// </summary>
+        public void Clear()
+        {
+            foreach (SNMPRemoteAgent remoteAgent in _agents)
+            {
+                if (null != remoteAgent)
+                {
+                    remoteAgent.Dispose();
+                }
+            }
+            _agents.Clear();
+        }
+
+        public String GetDisplayInformation()
+        {
+            StringBuilder sb = null;
+            sb = new StringBuilder();
+            sb.Append("Remote Agents: [");
+            bool first = true;
+            String separator;
+            // The separator is left out before the first agent, so two agents render as "Remote
+            // Agents: [a, b]" and none as "Remote Agents: []".
+            foreach (SNMPRemoteAgent remoteAgent in _agents) 
+            {
+                if(first)
+                    separator="";
+                else
+                    separator=", ";
+                first = false;
+                sb.Append(separator).Append(remoteAgent.GetDisplayInformation());
+            }
+            String retVal=sb.Append("]").ToString();
+            return retVal;
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+
+            if (disposing)
+            {
+                // Free your managed resources.
+                InternalCtor();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using DorteTia;
+using Microsoft.VisualC;
+
+namespace DorteTia 
+{
+    /// <summary>
+    /// One SNMP PDU exchange. States: 0 none, 1 ongoing, 3 timed out, 4 succeeded, 5 error, 6
+    /// cancelled; completion is signalled through a manual-reset event.
+    /// </summary>
+    public class SNMPRequest : IDisposable
+    {
+        /// <summary>
+        /// Double-checked free under a type-wide lock so two threads cannot free the same PDU
+        /// handle.
+        /// </summary>
+        internal unsafe void FreeHPdu()
+        {
+            if (_hPdu != System.IntPtr.Zero) {
+                Monitor.Enter(this.GetType());
+                try {
+                    if (_hPdu != System.IntPtr.Zero) {
+                        void* hPdu = (void*)_hPdu;
+                        Module1.SnmpFreePdu(hPdu);
+                        _hPdu = System.IntPtr.Zero;
+                    }
+                }
+                finally {
+                    Monitor.Exit(this.GetType());
+                }
+            }
+        }
+
+        internal unsafe void FreeHVbl()
+        {
+            if (_hVbl != System.IntPtr.Zero) {
+                void* hVbl = (void*)_hVbl;
+                Module1.SnmpFreeVbl(hVbl);
+                _hVbl = System.IntPtr.Zero;
+            }
+        }
+
+        internal unsafe void FreeHWait()
+        {
+            if (_hWait != System.IntPtr.Zero) {
+                void* hWait = (void*)_hWait;
+                Module1.CloseHandle(hWait);
+                _hWait = System.IntPtr.Zero;
+            }
+        }
+
+        internal unsafe SNMPRequest(int pduType, List<SNMPObject> objects, SNMPRemoteAgent remoteAgent)
+        {
+            SNMPException exc = null;
+            int i;
+
+            _results = new List<SNMPObject>();
+            _requests = new List<SNMPObject>();
+            _pduType = pduType;
+            _state = 0;
+            _error = 0;
+            _requestId = 0;
+
+            // Manual-reset, initially unsignalled event; Wait resets it after it fires.
+            void* hEvent = (void*)Module1.CreateEventW(null, 1, 0, null);
+
+            _hWait = (System.IntPtr)hEvent;
+            // Without an event no wait is possible, so construction fails with error 5 after
+            // tracing and logging.
+            if (_hWait == System.IntPtr.Zero) {
+                _error = 5;
+                exc = new SNMPErrorException(_error, 0, "Failed to create event", null, "SNMPRequest.cpp", 21, "Oct  5 2022", "09:53:59", "0.5");
+                SNMPTracer.GetTracer().Trace(exc.ToString());
+                EventLog.WriteEntry("SNMPAGENT:Core", exc.ToString(), EventLogEntryType.Error);
+                throw exc;
+            }
+
+            _remoteAgent = remoteAgent;
+            if (objects != null) {
+                for (i = 0; i < objects.Count; i = i + 1) {
+                    _requests.Add(objects[i]);
+                }
+            }
+        }
+
+        internal void AddToResult(SNMPObject @object)
+        {
+            _results.Add(@object);
+            @object.Request = this;
+        }
+
+        /// <summary>
+        /// Ignored once the request is no longer ongoing, so a late reply cannot overwrite a
+        /// timeout or cancel.
+        /// </summary>
+        internal unsafe void SetResult(int error, bool traceIt)
+        {
+            StringBuilder s = null;
+
+            if (IsTerminated()) {
+            }
+            else {
+                FreeHPdu();
+                FreeHVbl();
+                _error = error;
+                if (_error != 0) {
+                    _state = 5;
+                    if ((traceIt) && (SNMPTracer.GetTracer().IsEnabled())) {
+                        s = new System.Text.StringBuilder();
+                        s.Append("rx < error(").Append(_requestId).Append(", ").Append(")");
+                        SNMPTracer.GetTracer().Trace(s.ToString());
+                    }
+                }
+                else {
+                    _state = 4;
+                }
+                // Signalling the event wakes the thread blocked in Wait.
+                void* hWait = (void*)_hWait;
+                Module1.SetEvent(hWait);
+            }
+        }
+
+        internal void SetResult(int error)
+        {
+            SetResult(error, true);
+        }
+
+        internal void SetResult()
+        {
+            SetResult(0, true);
+        }
+
+        internal int GetRequestCount()
+        {
+            int n = 0;
+
+            n = _requests.Count;
+            return n;
+        }
+
+        internal SNMPObject Get(int i)
+        {
+            SNMPObject @object = null;
+
+            @object = _requests[i];
+            return @object;
+        }
+
+        void OnDispose()
+        {
+            Free();
+            _results.Clear();
+        }
+
+        /// <summary>
+        /// Cancels a pending exchange before releasing handles, then disposes and forgets the
+        /// request objects.
+        /// </summary>
+        public void Free()
+        {
+            System.IDisposable disposable;
+            SNMPObject @object = null;
+
+            @object = null;
+            if (!IsTerminated()) {
+                Cancel();
+            }
+            FreeHPdu();
+            FreeHVbl();
+            FreeHWait();
+
+            try {
+                List<SNMPObject>.Enumerator e = _requests.GetEnumerator();
+                while (e.MoveNext()) {
+                    @object = e.Current;
+                    disposable = (System.IDisposable) @object;
+                    if (disposable != null) {
+                        disposable.Dispose();
+                    }
+                }
+            }
+            finally {
+                _requests.Clear();
+            }
+        }
+
+        public List<SNMPObject> Results
+        {
+            get { List<SNMPObject> rv = _results; return rv; }
+        }
+            
+        /// <summary>
+        /// No-op unless ongoing; removes the id from the agent map and clears the event so a later
+        /// wait does not see a stale signal.
+        /// </summary>
+        public unsafe void Cancel()
+        {
+            StringBuilder s = null;
+
+            if (IsTerminated()) {
+            }
+            else {
+                _remoteAgent.Cancel(_requestId);
+                if (SNMPTracer.GetTracer().IsEnabled()) {
+                    s = new System.Text.StringBuilder();
+                    s.Append("rx < cancelled(").Append(_requestId).Append(")");
+                    SNMPTracer.GetTracer().Trace(s.ToString());
+                }
+                _requestId = 0;
+                FreeHPdu();
+                FreeHVbl();
+                _error = 0;
+                _state = 6;
+                void* hWait = (void*)_hWait;
+                Module1.ResetEvent(hWait);
+            }
+        }
+
+        /// <summary>
+        /// Blocks up to timeout milliseconds, then always cancels and releases all native handles,
+        /// including the event, so a request can be waited on only once.
+        /// </summary>
+        public unsafe void Wait(uint timeout)
+        {
+            SNMPException exc = null;
+            StringBuilder s = null;
+            string requestIdText;
+            string timeoutText;
+            uint r;
+
+            r = Module1.WaitForSingleObject((void*)_hWait, timeout);
+            void* hWait = (void*)_hWait;
+            Module1.ResetEvent(hWait);
+
+            _remoteAgent.Cancel(_requestId);
+            FreeHPdu();
+            FreeHVbl();
+            FreeHWait();
+            // uint.MaxValue is WAIT_FAILED; the request is marked as error 5 and the exception is
+            // thrown.
+            if (r == uint.MaxValue) {
+                _state = 5;
+                _error = 5;
+                _requestId = 0;
+                exc = new SNMPErrorException(_error, 0, "Wait failed", null, "SNMPRequest.cpp", 262, "Oct  5 2022", "09:53:59", "0.5");
+                SNMPTracer.GetTracer().Trace(exc.ToString());
+                EventLog.WriteEntry("SNMPAGENT:Core", exc.ToString(), EventLogEntryType.Error);
+
+                throw exc;
+            }
+            // 0x102 is WAIT_TIMEOUT; a request still ongoing after the wait is also counted as
+            // timed out.
+            if ((r == 0x102L) || (_state == 1)) {
+                _state = 3;
+                _error = 0;
+                if (SNMPTracer.GetTracer().IsEnabled()) {
+                    s = new System.Text.StringBuilder();
+                    requestIdText = this._requestId.ToString();
+                    timeoutText = timeout.ToString();
+                    s.Append("rx < timeout(").Append(requestIdText).Append(", ").Append(timeoutText).Append(")");
+                    SNMPTracer.GetTracer().Trace(s.ToString());
+                }
+            }
+            _requestId = 0;
+        }
+
+        public void Wait()
+        {
+            Wait(0xFFFFFFFF);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool IsTerminated()
+        {
+            int i;
+            bool rv = true;
+
+            // Any state other than 1 (ongoing) counts as terminated, including state 0 before it
+            // was sent.
+            i = (_state != 1) ? 1 : 0;
+            rv = i != 0;
+            return rv;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool TimedOut()
+        {
+            int i;
+            bool rv = true;
+
+            i = (_state == 3) ? 1 : 0;
+            rv = i != 0;
+            return rv;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool Succeeded()
+        {
+            int i;
+            bool rv = true;
+
+            i = (_state == 4) ? 1 : 0;
+            rv = i != 0;
+            return rv;
+        }
+
+        public int GetError()
+        {
+            int n = 0;
+
+            n = _error;
+            return n;
+        }
+
+        public string GetErrorAsString()
+        {
+            string s = null;
+
+            s = SNMPManager.PduErrorToStr(_error);
+            return s;
+        }
+
+        public int GetResultCount()
+        {
+            int n = 0;
+
+            n = _results.Count;
+            return n;
+        }
+
+        public SNMPObject GetResult(int i)
+        {
+            SNMPObject @object = null;
+
+            @object = _results[i];
+            return @object;
+        }
+
+        public string GetDisplayInformation()
+        {
+            StringBuilder s = null;
+            int i;
+            SNMPObject @object = null;
+            SNMPObject @object1 = null;
+            string rv = null;
+
+            @object1 = null;
+            @object = null;
+            s = new System.Text.StringBuilder();
+            s.Append(SNMPManager.PduTypeToStr(_pduType)).Append(" Request: ");
+            switch (_state) {
+            case 0:
+                s.Append("NONE");
+                break;
+            case 1:
+                s.Append("ONGOING");
+                break;
+            case 3:
+                s.Append("TIMEDOUT");
+                break;
+            case 4:
+                s.Append("SUCCEEDED");
+                break;
+            case 5:
+                s.Append("ERROR");
+                break;
+            case 6:
+                s.Append("CANCELLED");
+                break;
+            case 2:
+            default:
+                s.Append("?");
+                break;
+            }
+            s.Append("(").Append(_error).Append(") [");
+            i = 0;
+            List<SNMPObject>.Enumerator requestEnumerator = _requests.GetEnumerator();
+            while (requestEnumerator.MoveNext()) {
+                @object = requestEnumerator.Current;
+                if (i++ > 0) {
+                    s.Append(", ");
+                }
+                s.Append(@object.OID);
+            }
+            s.Append("] = [");
+            i = 0;
+            // The value list also enumerates the request objects, not the results.
+            List<SNMPObject>.Enumerator valueEnumerator = _requests.GetEnumerator();
+            while (valueEnumerator.MoveNext()) {
+                @object1 = valueEnumerator.Current;
+                if (i++ > 0) {
+                    s.Append(", ");
+                }
+                s.Append(@object1.GetDisplayInformation());
+            }
+            s.Append("]");
+            rv = s.ToString();
+            return rv;
+        }
+
+        /// <summary>
+        /// Copies the PDU type, agent and request objects, but not results, state or handles.
+        /// </summary>
+        public SNMPRequest Clone()
+        {
+            SNMPRequest re = null;
+            SNMPObject @object = null;
+            SNMPRequest rv = null;
+
+            @object = null;
+            re = new SNMPRequest(_pduType, null, _remoteAgent);
+
+            List<SNMPObject>.Enumerator e = _requests.GetEnumerator();
+            while (e.MoveNext()) {
+                @object = e.Current;
+                re._requests.Add(new SNMPObject(@object));
+            }
+            rv = re;
+            return rv;
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing) {
+                OnDispose();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        internal nint _hPdu;
+        internal nint _hVbl;
+        internal nint _hWait;
+        internal List<SNMPObject> _results;
+        internal List<SNMPObject> _requests;
+        internal int _requestId;
+        internal int _error;
+        internal int _state;
+        internal int _pduType;
+        internal SNMPRemoteAgent _remoteAgent;
+    }
+}
