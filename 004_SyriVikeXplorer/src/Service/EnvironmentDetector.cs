@@ -123,7 +123,7 @@ namespace SyriVik.eXplorer.Service
 
                 // svchost instances are left out, since there are many of them and they all share
                 // one name.
-                foreach (var process in Process.GetProcesses().Where(p => p.ProcessName != "svchost"))
+                foreach (var process in System.Diagnostics.Process.GetProcesses().Where(p => p.ProcessName != "svchost"))
                 {
                     info.Processes.Add(process.ProcessName);
                 }

@@ -6,6 +6,6 @@ namespace SyriVik.eXplorer.Service
     /// Has the same parameters as Request.DoRequest, so implementations can pass them straight
     /// through.
     /// </summary>
-    string DoRequest(string type, string url, string proxyServer, string fileName, string user, string password, bool impersonate, string boundaryHeader, byte[] bytes);
+    string DoRequest(string action, string requestUrl, string proxyServerAndPort, string fileName, string proxyUsername, string proxyPassword, bool useServiceCredentials, string boundaryHeader, byte[] bytes);
   }
 }
