@@ -159,10 +159,10 @@ namespace Explorer.Jam.Service
 		public void UploadHpPrinters(IList<DeviceIdentifier> hpPrinters, ConnectorState connectorState, int? connectorId)
 		{
 			_trace.DebugFormat("MpsService.UploadHpPrinters");
-			// The printer list passed in is not put into this request body; only identity and
-			// connector state are sent.
+			// Identity, connector state and the printers with what was collected for them are sent.
 			var uploadHpPrintersData = new UploadHpPrintersRequest
 			{
+				HpPrinters = hpPrinters,
 				CustomerCode = _customerCode,
 				ExplorerDataIdentifier = _explorerDataIdentifier,
 				JamConnectorId = connectorId.HasValue ? connectorId.Value.ToString() : null,

@@ -153,6 +153,13 @@ namespace Explorer.Jam.Console
                 return (int)statusNoError;
             }
 
+            // Auto-update on or off, or an upgrade, from the version option's first field; the
+            // connector calls need the API key set above. True means the requested call failed.
+            if (CheckNeedToBeUpgraded(connectorState, jamCversion))
+            {
+                return (int)statusNoError;
+            }
+
             // True means the device list could not be loaded; the run stops without uploading.
             if (LoadHpPrintersFromCsv(ref hpPrinters))
             {

@@ -83,6 +83,11 @@ namespace Stubs.Portal
 
                 var name = request.Url.Segments.Last().Trim('/').ToLowerInvariant();
                 var answer = Answer(name, request, body);
+                // The registration calls answer JSON objects, which the console reads by content type.
+                if (answer != null && answer.Length > 0 && answer[0] == '{')
+                {
+                    response.ContentType = "application/json";
+                }
                 if (answer == null)
                 {
                     response.StatusCode = 404;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Ionic.Zip;
+using Stubs.Connector;
 using SyriVik.eXplorer.Configuration;
 using SyriVik.eXplorer.Service;
 using Xunit;
@@ -113,6 +114,27 @@ namespace FleetManager.Tests.Service
             // Each address is asked of the proxy, the portal stand-in, which refuses it.
             Assert.Contains("<Address>http://sd.symcb.com/sd.crl</Address><StatusCode>The remote server returned an error: (400) Bad Request.", report);
             Assert.DoesNotContain("<StatusCode>OK</StatusCode>", report);
+        }
+
+        [Fact]
+        public void Poll_CheckJamcRegistersTheConnectorThroughThePortal()
+        {
+            using (var connector = new ConnectorServer(12350, "NotRegistered", "OK"))
+            {
+                _folder.ServeRunInfo("<CheckJamc>true</CheckJamc>");
+                var run = _folder.NewRun();
+
+                // The RunInfo asks for the check, which the next poll does first.
+                run.RequestAndExecute();
+                Assert.True(run.CheckJamc);
+                Assert.False(connector.Registered);
+                run.RequestAndExecute();
+
+                Assert.True(connector.Registered);
+                Assert.Contains("GetJamcRegistrationKey?explorerDataIdentifier=&customerCode=C0001", _folder.Requests);
+                Assert.Contains("UpdateJamcRegistration", _folder.Requests);
+                Assert.Contains("&jamcstatus=1&", _folder.Requests);
+            }
         }
 
         [Fact]

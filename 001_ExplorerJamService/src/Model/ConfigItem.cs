@@ -1,0 +1,7 @@
+namespace Explorer.Jam.Model
+{
+  public class ConfigItem
+  {
+    public string Name { get; set; }
+  }
+}

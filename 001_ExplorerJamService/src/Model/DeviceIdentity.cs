@@ -1,0 +1,7 @@
+namespace Explorer.Jam.Model
+{
+  public class DeviceIdentity
+  {
+    public string DeviceId { get; set; }
+  }
+}
