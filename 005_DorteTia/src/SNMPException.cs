@@ -75,6 +75,15 @@ namespace DorteTia {
             return rv;
         }
 
+        /// <summary>
+        /// Error numbers, counted as SNMP's error-status counts them.
+        /// </summary>
+        public static class Error
+        {
+            public const int NO_ERROR = 0;
+            public const int GENERIC_ERROR = 5;
+        }
+
         internal string _message;
         internal string _source;
         internal SNMPException _previous;

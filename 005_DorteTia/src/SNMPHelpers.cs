@@ -69,8 +69,8 @@ namespace DorteTia {
                     return res;
                 }
                 finally {
-                    // Each request object is freed through its Request back-reference, which is
-                    // set only for objects added as results.
+                    // Each request object is freed through its Request back-reference, which the
+                    // request sets when it takes the object.
                     foreach (SNMPObject obj2 in reqobjs) {
                         obj2.Request.Free();
                     }

@@ -118,6 +118,27 @@ namespace DorteTia
       }
     }
 
+    /// <summary> Convert the SNMP PDU fields to a human-readable string, such as
+    /// "GET(12) [1.3.6.1.2.1.1.5.0 = NULL: ]"; without withValues only the OIDs are listed. </summary>
+    internal static unsafe string PduToStr(void *hDstEntity, void *hSrcEntity, void *hContext, int pduType, int pduId, int pduError, void *hVbl, bool withValues)
+    {
+      System.Text.StringBuilder s = new System.Text.StringBuilder();
+      s.Append(PduTypeToStr(pduType)).Append("(").Append(pduId).Append(")");
+      if (pduError != SNMP_PDU_ERROR_NOERROR)
+        s.Append(" ").Append(PduErrorToStr(pduError));
+      s.Append(" [");
+      uint count = (hVbl != null) ? Module1.SnmpCountVbl(hVbl) : 0;
+      for (uint i = 1; i <= count; i++)
+      {
+        SNMPObject @object = SNMPObject.FromVbl(hVbl, i);
+        if (i > 1)
+          s.Append(", ");
+        if (@object != null)
+          s.Append(withValues ? @object.GetDisplayInformation() : @object.OID);
+      }
+      return s.Append("]").ToString();
+    }
+
     /// <summary> Convert the SNMP PDU fields to a human-readable string. </summary>
     internal static unsafe string PduToStr(void *hDstEntity, void *hSrcEntity, void *hContext, int pduType, int pduId, int pduError, void *hVbl)
     {
@@ -134,6 +155,23 @@ namespace DorteTia
 	private void DisposeManaged()
 	{
 		Cleanup();
+	}
+
+	/// <summary> Starts WinSNMP and keeps the version and level it reports. INTERNAL. </summary>
+	internal unsafe void Startup()
+	{
+		uint nMajorVersion, nMinorVersion, nLevel, nTranslateMode, nRetransmitMode;
+
+		if (Module1.SnmpStartup(&nMajorVersion, &nMinorVersion, &nLevel, &nTranslateMode, &nRetransmitMode) != Module1.SNMPAPI_SUCCESS)
+		{
+			SNMPException exc = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Failed to start WinSNMP", null, "", 0, "", "", "");
+			SNMPTracer.GetTracer().Trace(exc.ToString());
+			throw exc;
+		}
+		_nMajorVersion = nMajorVersion;
+		_nMinorVersion = nMinorVersion;
+		_nLevel = nLevel;
+		_isInitialized = true;
 	}
 
 	/// <summary> Get the session for a specific hSession handle.  </summary> 

@@ -13,6 +13,42 @@ namespace DorteTia
     /// </summary>
     public class SNMPRemoteAgent : IDisposable
     {
+        /// <summary>
+        /// Resolves the agent's entity and its community's context in the session, which is a new
+        /// one owned by this agent when none is given, and registers with the session.
+        /// </summary>
+        public unsafe SNMPRemoteAgent(string name, string community, uint port, SNMPSession session)
+        {
+            SNMPException exc = null;
+            Module1.smiOCTETS octets;
+
+            _requests = new Dictionary<int, SNMPRequest>();
+            _name = name;
+            _community = community;
+            _port = port;
+            _mySession = (session == null);
+            _session = _mySession ? new SNMPSession() : session;
+
+            _hEntity = Module1.SnmpStrToEntity(_session._hSession, name);
+            if (_hEntity != null && 0 != port) {
+                Module1.SnmpSetPort(_hEntity, port);
+            }
+            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(community);
+            fixed (byte* text = bytes) {
+                octets.len = (uint)bytes.Length;
+                octets.ptr = text;
+                _hContext = Module1.SnmpStrToContext(_session._hSession, &octets);
+            }
+            if (_hEntity == null || _hContext == null) {
+                exc = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Cannot reach " + GetDisplayInformation(), null, "", 0, "", "", "");
+                SNMPTracer.GetTracer().Trace(exc.ToString());
+                OnDispose();
+                throw exc;
+            }
+            _isInitialized = true;
+            _session.RegisterRemoteAgent(this);
+        }
+
         internal unsafe void* GetCommunityHandle()
         {
             void* h = null;

@@ -17,6 +17,16 @@ namespace DorteTia
     public class SNMPRequest : IDisposable
     {
         /// <summary>
+        /// The values of _state that SNMPRequests sets.
+        /// </summary>
+        public static class RequestState
+        {
+            public const int PENDING = 1;
+            public const int TIMEOUT = 3;
+            public const int ERROR = 5;
+        }
+
+        /// <summary>
         /// Double-checked free under a type-wide lock so two threads cannot free the same PDU
         /// handle.
         /// </summary>
@@ -85,6 +95,7 @@ namespace DorteTia
             if (objects != null) {
                 for (i = 0; i < objects.Count; i = i + 1) {
                     _requests.Add(objects[i]);
+                    objects[i].Request = this;
                 }
             }
         }
@@ -187,6 +198,57 @@ namespace DorteTia
             }
             finally {
                 _requests.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Sends the request objects to the agent in one PDU, values only for a set; Wait collects
+        /// the answer. A request made without an agent takes this one.
+        /// </summary>
+        public unsafe void Execute(SNMPRemoteAgent remoteAgent)
+        {
+            SNMPException exc = null;
+            List<System.IntPtr> allocated = new List<System.IntPtr>();
+            int requestId;
+
+            if (remoteAgent != null) {
+                _remoteAgent = remoteAgent;
+            }
+            void* hSession = _remoteAgent.GetSession()._hSession;
+            try {
+                void* hVbl = Module1.SnmpCreateVbl(hSession, null, null);
+                foreach (SNMPObject @object in _requests) {
+                    Module1.smiOID oid = SNMPObject.ToOid(@object.OID, allocated);
+                    Module1.smiVALUE value = (_pduType == 163) ? @object.ToValue(allocated) : new Module1.smiVALUE { syntax = Module1.SNMP_SYNTAX_NULL };
+                    Module1.SnmpSetVb(hVbl, 0, &oid, &value);
+                }
+                void* hPdu = Module1.SnmpCreatePdu(hSession, _pduType, 0, 0, 0, hVbl);
+                Module1.SnmpGetPduData(hPdu, null, &requestId, null, null, null);
+                _hVbl = (nint)hVbl;
+                _hPdu = (nint)hPdu;
+                _requestId = requestId;
+                _error = 0;
+                _state = RequestState.PENDING;
+                _results.Clear();
+                Module1.ResetEvent((void*)_hWait);
+                // Registered before sending, as the answer may come back at once.
+                _remoteAgent.AddToRequestMap(requestId, this);
+                if (SNMPTracer.GetTracer().IsEnabled()) {
+                    SNMPTracer.GetTracer().Trace("tx > " + SNMPManager.PduToStr(_remoteAgent._hEntity, null, _remoteAgent._hContext, _pduType, requestId, 0, hVbl));
+                }
+                if (Module1.SnmpSendMsg(hSession, null, _remoteAgent._hEntity, _remoteAgent._hContext, hPdu) != Module1.SNMPAPI_SUCCESS) {
+                    _remoteAgent.RemoveFromRequestMap(requestId);
+                    _state = RequestState.ERROR;
+                    _error = SNMPException.Error.GENERIC_ERROR;
+                    exc = new SNMPErrorException(_error, 0, "Failed to send request to " + _remoteAgent.GetDisplayInformation(), null, "", 0, "", "", "");
+                    SNMPTracer.GetTracer().Trace(exc.ToString());
+                    throw exc;
+                }
+            }
+            finally {
+                foreach (System.IntPtr memory in allocated) {
+                    Marshal.FreeHGlobal(memory);
+                }
             }
         }
 

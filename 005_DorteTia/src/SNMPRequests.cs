@@ -107,7 +107,7 @@ namespace DorteTia
                 requests = null;
                 notSupportedEx = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Cannot wait for that many requests", null, "SNMPRequests.cpp", 60, "Oct  5 2022", "09:53:59", "0.5");
                 SNMPTracer.GetTracer().Trace(notSupportedEx.ToString());
-                System.Diagnostics.EventLog.WriteEntry(notSupportedEx.ToString(), "SNMPAGENT:Core", System.Diagnostics.EventLogEntryType.Error);
+                System.Diagnostics.EventLog.WriteEntry("SNMPAGENT:Core", notSupportedEx.ToString(), System.Diagnostics.EventLogEntryType.Error);
                 throw notSupportedEx;
             }
             foreach (SNMPRequest r in _requests)
@@ -159,7 +159,7 @@ namespace DorteTia
             {
                 ex = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Wait failed", null, "SNMPRequests.cpp", 110, "Oct  5 2022", "09:53:59", "0.5");
                 SNMPTracer.GetTracer().Trace(ex.ToString());
-                System.Diagnostics.EventLog.WriteEntry(ex.ToString(), "SNMPAGENT:Core", System.Diagnostics.EventLogEntryType.Error);
+                System.Diagnostics.EventLog.WriteEntry("SNMPAGENT:Core", ex.ToString(), System.Diagnostics.EventLogEntryType.Error);
                 throw ex;
             }
         }

@@ -29,6 +29,74 @@ namespace DorteTia
 		// remote agents of this session, keyed by their context handle
 		public readonly Dictionary<IntPtr,SNMPRemoteAgent> _remoteAgents = new Dictionary<IntPtr,SNMPRemoteAgent>();
 
+		/// <summary> Opens a WinSNMP session whose callback receives the agents' answers, and
+		/// registers it with the manager. </summary>
+		public unsafe SNMPSession()
+		{
+			SNMPManager manager = SNMPManager.GetManager();
+			_callbackDelegate = new snmpCallBackFunctionDelegate(OnMessage);
+			_hSession = Module1.SnmpCreateSession(null, 0, _callbackDelegate, null);
+			if (_hSession == null)
+			{
+				SNMPException exc = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Failed to create session", null, "", 0, "", "", "");
+				SNMPTracer.GetTracer().Trace(exc.ToString());
+				throw exc;
+			}
+			lock (_sessionsById)
+			{
+				_sessionId = ++_lastSessionId;
+				_sessionsById[_sessionId] = this;
+			}
+			++_sessions;
+			manager.RegisterSession(this);
+		}
+
+		/// <summary> Called by WinSNMP when a message waits: receives it, finds its request by id
+		/// through the session's agents, adds the variables of an answer without error as results
+		/// and completes the request. INTERNAL. </summary>
+		internal unsafe uint OnMessage(IntPtr hSession, IntPtr hWnd, uint wMsg, uint wParam, int lParam, void* lpClientData)
+		{
+			void* hSrcEntity = null, hDstEntity = null, hContext = null, hPdu = null, hVbl = null;
+			int pduType, requestId, error, errorIndex;
+
+			if (Module1.SnmpRecvMsg((void*)hSession, &hSrcEntity, &hDstEntity, &hContext, &hPdu) != Module1.SNMPAPI_SUCCESS)
+				return Module1.SNMPAPI_SUCCESS;
+			try
+			{
+				Module1.SnmpGetPduData(hPdu, &pduType, &requestId, &error, &errorIndex, &hVbl);
+				if (SNMPTracer.GetTracer().IsEnabled())
+					SNMPTracer.GetTracer().Trace("rx < " + SNMPManager.PduToStr(hDstEntity, hSrcEntity, hContext, pduType, requestId, error, hVbl));
+
+				SNMPRequest request = null;
+				foreach (SNMPRemoteAgent agent in new List<SNMPRemoteAgent>(_remoteAgents.Values))
+				{
+					request = agent.Get(requestId);
+					if (request != null)
+						break;
+				}
+				if (request != null)
+				{
+					uint count = (error == 0) ? Module1.SnmpCountVbl(hVbl) : 0;
+					for (uint i = 1; i <= count; i++)
+					{
+						SNMPObject @object = SNMPObject.FromVbl(hVbl, i);
+						if (@object != null)
+							request.AddToResult(@object);
+					}
+					request.SetResult(error);
+				}
+			}
+			finally
+			{
+				Module1.SnmpFreeVbl(hVbl);
+				Module1.SnmpFreePdu(hPdu);
+				Module1.SnmpFreeContext(hContext);
+				Module1.SnmpFreeEntity(hDstEntity);
+				Module1.SnmpFreeEntity(hSrcEntity);
+			}
+			return Module1.SNMPAPI_SUCCESS;
+		}
+
 		/// <summary>
 		/// Unregistering must come before CloseSession, because the manager keys sessions by
 		/// _hSession and FreeHSession nulls it afterwards.

@@ -39,6 +39,16 @@ namespace DorteTia {
             return on;
         }
 
+        /// <summary>
+        /// Writes the line to the console while tracing is enabled.
+        /// </summary>
+        public void Trace(string text)
+        {
+            if (_isActive) {
+                Console.WriteLine(text);
+            }
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             if (disposing) {
