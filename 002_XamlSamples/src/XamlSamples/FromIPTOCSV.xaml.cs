@@ -10,12 +10,10 @@ namespace XamlSamples
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Runtime.InteropServices;
-    using DorteTia.SNMPBridge;
     using System.Data.SqlClient;
     using System.Diagnostics;
     using System.Management;
     using System.Net.NetworkInformation;
-    using DorteTia.SNMPBridge;
     using System.IO;
     using System.Reflection;
     using System.Diagnostics;
@@ -24,7 +22,6 @@ namespace XamlSamples
     using System.Xaml;
     using System.Windows;
     using DorteTia.SNMPActivities;
-    using DorteTia.SNMPBridge;
     
     public class Printer
     {

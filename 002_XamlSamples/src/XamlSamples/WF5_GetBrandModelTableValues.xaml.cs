@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Xaml;
 using DorteTia.SNMPActivities;
-using DorteTia.SNMP;
 using System.Collections.Generic;
 
 namespace XamlSamples

@@ -8,12 +8,10 @@ namespace XamlSamples
     using DorteTia.SNMPActivities;
     using System.Linq;
     using System.Runtime.InteropServices;
-    using DorteTia.SNMPBridge;
     using System.Data.SqlClient;
     using System.Diagnostics;
     using System.Management;
     using System.Net.NetworkInformation;
-    using DorteTia.SNMPBridge;
     using System.IO;
     using System.Reflection;
     using System.Diagnostics;
@@ -22,7 +20,6 @@ namespace XamlSamples
     using System.Xaml;
     using System.Windows;
     using DorteTia.SNMPActivities;
-    using DorteTia.SNMPBridge;
     
     [System.Runtime.InteropServices.ComVisibleAttribute(false)]
     public class WF_GetConsumableValue : System.Activities.Activity, System.ComponentModel.ISupportInitialize

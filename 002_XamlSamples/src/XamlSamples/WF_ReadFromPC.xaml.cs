@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Xaml;
 using DorteTia.SNMPActivities;
-using DorteTia.SNMP;
 using System.Collections.ObjectModel;
 namespace XamlSamples
 {

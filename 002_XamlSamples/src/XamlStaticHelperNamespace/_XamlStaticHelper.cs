@@ -7,19 +7,16 @@ namespace XamlStaticHelperNamespace
     using System.Activities.Statements;
     using DorteTia.SNMPActivities;
     using System.Collections.Generic;
-    using DorteTia.SNMPBridge;
     using System.Data.SqlClient;
     using System.Collections.Generic;
     using System.Management;
     using System.Net.NetworkInformation;
-    using DorteTia.SNMPBridge;
     using System.Reflection;
     using TaskSchedulerInterop;
     using System.Windows.Markup;
     using System.Xaml;
     using System.Windows;
     using DorteTia.SNMPActivities;
-    using DorteTia.SNMPBridge;
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("XamlBuildTask", "4.0.0.0")]
     internal class _XamlStaticHelper
