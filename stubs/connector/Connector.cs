@@ -18,10 +18,9 @@ using Newtonsoft.Json.Linq;
 
 namespace Stubs.Connector
 {
-    public class ConnectorServer : IDisposable
+    public class ConnectorServer : LoopbackServer
     {
         public const string Version = "1.0.0";
-        private readonly HttpListener _listener = new HttpListener();
         private readonly string _statusBefore;
         private readonly string _statusAfter;
         private int _lastConnectorId = 1000;
@@ -53,30 +52,10 @@ namespace Stubs.Connector
             _statusBefore = statusBefore;
             _statusAfter = statusAfter;
             // The service's CheckJamc asks for localhost, the console's settings for 127.0.0.1.
-            _listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            _listener.Prefixes.Add(string.Format("http://localhost:{0}/", port));
-            _listener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
+            Start(string.Format("http://127.0.0.1:{0}/", port), string.Format("http://localhost:{0}/", port));
         }
 
-        private void Listen()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             var response = context.Response;
             try
@@ -190,11 +169,6 @@ namespace Stubs.Connector
                 identifier["DeviceIdentity"] = new JObject { ["DeviceId"] = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(addresses))).ToString() };
             }
             return new JObject { ["DeviceIdentifier"] = identifier, ["ConfigItems"] = device["ConfigItems"] };
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
     }
 }

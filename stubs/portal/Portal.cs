@@ -16,9 +16,8 @@ using Newtonsoft.Json.Linq;
 
 namespace Stubs.Portal
 {
-    public class PortalServer : IDisposable
+    public class PortalServer : LoopbackServer
     {
-        private readonly HttpListener _listener = new HttpListener();
         private readonly string _folder;
         private readonly Dictionary<string, string> _issuedKeys = new Dictionary<string, string>();
         private readonly Dictionary<string, JObject> _registrations = new Dictionary<string, JObject>();
@@ -42,29 +41,10 @@ namespace Stubs.Portal
         {
             _folder = Path.GetFullPath(folder);
             Directory.CreateDirectory(_folder);
-            _listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            _listener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
+            Start(string.Format("http://127.0.0.1:{0}/", port));
         }
 
-        private void Listen()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             var request = context.Request;
             var response = context.Response;
@@ -220,11 +200,6 @@ namespace Stubs.Portal
         private static byte[] Json(JObject value)
         {
             return Text(value.ToString(Formatting.None));
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
     }
 }
