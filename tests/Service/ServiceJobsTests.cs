@@ -138,6 +138,19 @@ namespace FleetManager.Tests.Service
         }
 
         [Fact]
+        public void Poll_InstallJamcDownloadsTheConnectorAndHasItsUpdaterChecked()
+        {
+            ServeZip("Jamc.zip", JamcManager.JamcUpdaterName, "connector.msi");
+            _folder.ServeRunInfo("<CheckJamc>true</CheckJamc><InstallJamc>true</InstallJamc>");
+
+            _folder.NewRun().RequestAndExecute();
+
+            Assert.True(File.Exists(Path.Combine("UpdateJAMC", "Extract", "connector.msi")));
+            Assert.Contains("DownloadJamc?systemname=", _folder.Requests);
+            Assert.Contains("component=SyriVik.eXplorer.Jamc.Updater.exe&status=check&message=0", _folder.Requests);
+        }
+
+        [Fact]
         public void Poll_UpdatesTheAgentOnceTheIdentityTrustsIt()
         {
             Directory.CreateDirectory("Agent");
