@@ -30,7 +30,6 @@ namespace Stubs.Connector
         public string ApiKey { get; private set; }
         public bool? AutoUpdate { get; private set; }
         public string QueuedVersion { get; private set; }
-        public JObject ProxySettings { get; private set; }
 
         /// <summary>Where each call is written, when set.</summary>
         public TextWriter Trace { get; set; }
@@ -108,7 +107,6 @@ namespace Stubs.Connector
                 case "POST /api/settings/isv":
                     return Register(JObject.Parse(body), out status);
                 case "POST /api/settings":
-                    ProxySettings = JObject.Parse(body);
                     return new JObject();
             }
 
