@@ -139,6 +139,19 @@ static void remove_handle(void *object)
     }
 }
 
+/* Unlinks a valid handle of the kind, which the caller then frees; 0 when it is none. */
+static int take_handle(void *object, enum kind kind)
+{
+    int valid;
+    pthread_mutex_lock(&lock);
+    valid = is_handle(object, kind);
+    if (valid) {
+        remove_handle(object);
+    }
+    pthread_mutex_unlock(&lock);
+    return valid;
+}
+
 /* Values and OIDs are deep copies, so every list owns its memory. */
 static void copy_oid(smiOID *to, const smiOID *from)
 {
@@ -588,13 +601,9 @@ uint32_t SnmpSetPort(void *hEntity, uint32_t port)
 uint32_t SnmpFreeEntity(void *hEntity)
 {
     entity *e = hEntity;
-    pthread_mutex_lock(&lock);
-    if (!is_handle(e, ENTITY)) {
-        pthread_mutex_unlock(&lock);
+    if (!take_handle(e, ENTITY)) {
         return SNMPAPI_FAILURE;
     }
-    remove_handle(e);
-    pthread_mutex_unlock(&lock);
     free(e->address);
     free(e);
     return SNMPAPI_SUCCESS;
@@ -614,13 +623,9 @@ void *SnmpStrToContext(void *hSession, const smiOCTETS *community)
 uint32_t SnmpFreeContext(void *hContext)
 {
     context *c = hContext;
-    pthread_mutex_lock(&lock);
-    if (!is_handle(c, CONTEXT)) {
-        pthread_mutex_unlock(&lock);
+    if (!take_handle(c, CONTEXT)) {
         return SNMPAPI_FAILURE;
     }
-    remove_handle(c);
-    pthread_mutex_unlock(&lock);
     free(c->community);
     free(c);
     return SNMPAPI_SUCCESS;
@@ -696,13 +701,9 @@ uint32_t SnmpGetVb(void *hVbl, smiUINT32 index, smiOID *name, smiVALUE *value)
 
 uint32_t SnmpFreeVbl(void *hVbl)
 {
-    pthread_mutex_lock(&lock);
-    if (!is_handle(hVbl, VBL)) {
-        pthread_mutex_unlock(&lock);
+    if (!take_handle(hVbl, VBL)) {
         return SNMPAPI_FAILURE;
     }
-    remove_handle(hVbl);
-    pthread_mutex_unlock(&lock);
     free_vbl(hVbl);
     return SNMPAPI_SUCCESS;
 }
@@ -766,13 +767,9 @@ uint32_t SnmpGetPduData(void *hPdu, int *type, int32_t *requestId, int *errorSta
 
 uint32_t SnmpFreePdu(void *hPdu)
 {
-    pthread_mutex_lock(&lock);
-    if (!is_handle(hPdu, PDU)) {
-        pthread_mutex_unlock(&lock);
+    if (!take_handle(hPdu, PDU)) {
         return SNMPAPI_FAILURE;
     }
-    remove_handle(hPdu);
-    pthread_mutex_unlock(&lock);
     free_pdu(hPdu);
     return SNMPAPI_SUCCESS;
 }
@@ -996,13 +993,9 @@ uint32_t WaitForSingleObject(void *hHandle, uint32_t milliseconds)
 
 int CloseHandle(void *hObject)
 {
-    pthread_mutex_lock(&lock);
-    if (!is_handle(hObject, EVENT)) {
-        pthread_mutex_unlock(&lock);
+    if (!take_handle(hObject, EVENT)) {
         return 0;
     }
-    remove_handle(hObject);
-    pthread_mutex_unlock(&lock);
     free(hObject);
     return 1;
 }
