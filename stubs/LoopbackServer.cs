@@ -2,6 +2,7 @@
 // listens on this machine only and hands each request to the stand-in on the thread pool.
 using System;
 using System.Net;
+using System.Text;
 using System.Threading;
 
 namespace Stubs
@@ -33,11 +34,30 @@ namespace Stubs
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                ThreadPool.QueueUserWorkItem(_ => Serve(context));
             }
         }
 
-        /// <summary>Answers the request and closes its response.</summary>
+        private void Serve(HttpListenerContext context)
+        {
+            var response = context.Response;
+            try
+            {
+                Handle(context);
+            }
+            catch (Exception ex)
+            {
+                response.StatusCode = 500;
+                var text = Encoding.UTF8.GetBytes(ex.Message);
+                response.OutputStream.Write(text, 0, text.Length);
+            }
+            finally
+            {
+                response.Close();
+            }
+        }
+
+        /// <summary>Answers the request; an exception answers 500 with its message.</summary>
         protected abstract void Handle(HttpListenerContext context);
 
         public void Dispose()

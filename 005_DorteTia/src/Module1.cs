@@ -7,7 +7,6 @@ namespace DorteTia
 	/// the library uses. INTERNAL. </summary>
 	internal static unsafe class Module1
 	{
-		internal const uint SNMPAPI_FAILURE = 0;
 		internal const uint SNMPAPI_SUCCESS = 1;
 
 		/// <summary>

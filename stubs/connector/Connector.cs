@@ -57,40 +57,27 @@ namespace Stubs.Connector
         protected override void Handle(HttpListenerContext context)
         {
             var response = context.Response;
-            try
+            string body;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
             {
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                {
-                    body = reader.ReadToEnd();
-                }
-                int status;
-                JToken answer;
-                lock (this)
-                {
-                    answer = Answer(context.Request, body, out status);
-                }
-                response.StatusCode = status;
-                if (Trace != null)
-                {
-                    Trace.WriteLine("{0} {1} -> {2} {3}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, status, body);
-                }
-                if (answer != null)
-                {
-                    response.ContentType = "application/json";
-                    var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-                    response.OutputStream.Write(bytes, 0, bytes.Length);
-                }
+                body = reader.ReadToEnd();
             }
-            catch (Exception ex)
+            int status;
+            JToken answer;
+            lock (this)
             {
-                response.StatusCode = 500;
-                var bytes = Encoding.UTF8.GetBytes(ex.Message);
+                answer = Answer(context.Request, body, out status);
+            }
+            response.StatusCode = status;
+            if (Trace != null)
+            {
+                Trace.WriteLine("{0} {1} -> {2} {3}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, status, body);
+            }
+            if (answer != null)
+            {
+                response.ContentType = "application/json";
+                var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
                 response.OutputStream.Write(bytes, 0, bytes.Length);
-            }
-            finally
-            {
-                response.Close();
             }
         }
 

@@ -48,44 +48,31 @@ namespace Stubs.Portal
         {
             var request = context.Request;
             var response = context.Response;
-            try
+            byte[] body;
+            using (var memory = new MemoryStream())
             {
-                byte[] body;
-                using (var memory = new MemoryStream())
-                {
-                    request.InputStream.CopyTo(memory);
-                    body = memory.ToArray();
-                }
-                lock (_registrations)
-                {
-                    File.AppendAllText(Path.Combine(_folder, "requests.log"), string.Format("{0} {1}\n", request.HttpMethod, request.Url));
-                }
+                request.InputStream.CopyTo(memory);
+                body = memory.ToArray();
+            }
+            lock (_registrations)
+            {
+                File.AppendAllText(Path.Combine(_folder, "requests.log"), string.Format("{0} {1}\n", request.HttpMethod, request.Url));
+            }
 
-                var name = request.Url.Segments.Last().Trim('/').ToLowerInvariant();
-                var answer = Answer(name, request, body);
-                // The registration calls answer JSON objects, which the console reads by content type.
-                if (answer != null && answer.Length > 0 && answer[0] == '{')
-                {
-                    response.ContentType = "application/json";
-                }
-                if (answer == null)
-                {
-                    response.StatusCode = 404;
-                }
-                else
-                {
-                    response.OutputStream.Write(answer, 0, answer.Length);
-                }
-            }
-            catch (Exception ex)
+            var name = request.Url.Segments.Last().Trim('/').ToLowerInvariant();
+            var answer = Answer(name, request, body);
+            // The registration calls answer JSON objects, which the console reads by content type.
+            if (answer != null && answer.Length > 0 && answer[0] == '{')
             {
-                response.StatusCode = 500;
-                var text = Encoding.UTF8.GetBytes(ex.Message);
-                response.OutputStream.Write(text, 0, text.Length);
+                response.ContentType = "application/json";
             }
-            finally
+            if (answer == null)
             {
-                response.Close();
+                response.StatusCode = 404;
+            }
+            else
+            {
+                response.OutputStream.Write(answer, 0, answer.Length);
             }
         }
 
