@@ -1,27 +1,11 @@
 namespace Explorer.Jam.Model
 {
   /// <summary>
-  /// The body of the connector's api/settings/isv registration call.
+  /// The body of the connector's api/settings/isv registration call: the proxy settings and the
+  /// ISV API key.
   /// </summary>
-  public class RegistrationRequest
+  public class RegistrationRequest : UpdateRegistrationRequest
   {
-    public string RegistrationKey { get; set; }
-
     public string IsvApiKey { get; set; }
-
-    public bool UseProxy { get; set; }
-
-    public string ProxyHost { get; set; }
-
-    public string ProxyPort { get; set; }
-
-    public bool UseProxyCredentials { get; set; }
-
-    public string ProxyUserName { get; set; }
-
-    /// <summary>
-    /// Sent in plain text to the local connector.
-    /// </summary>
-    public string ProxyPassword { get; set; }
   }
 }

@@ -17,6 +17,9 @@ namespace Explorer.Jam.Model
 
     public string ProxyUserName { get; set; }
 
+    /// <summary>
+    /// Sent in plain text to the local connector.
+    /// </summary>
     public string ProxyPassword { get; set; }
   }
 }
