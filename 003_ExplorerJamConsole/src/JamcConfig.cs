@@ -12,8 +12,7 @@ namespace Explorer.Jam.Console
         /// </summary>
         public JamcConfig()
         {
-            var config = JsonConvert.DeserializeObject<JamcConfig>(File.ReadAllText("config.json"));
-            this.Environment = config.Environment;
+            JsonConvert.PopulateObject(File.ReadAllText("config.json"), this);
         }
 
         public JamcEnvironment Environment { get; set; }

@@ -131,6 +131,24 @@ namespace FleetManager.Tests.Console
         }
 
         [Fact]
+        public void JamcConfig_ReadsConfigJsonAndSavesItBack()
+        {
+            using (new ConsoleFolder())
+            {
+                File.WriteAllText("config.json", "{\"Environment\":{\"RegKey\":\"r1\",\"JamcProxy\":{\"Port\":\"8080\"}}}");
+
+                var config = new JamcConfig();
+                config.Environment.ApiKey = "a1";
+                config.Save();
+
+                var saved = new JamcConfig();
+                Assert.Equal("r1", saved.Environment.RegKey);
+                Assert.Equal("a1", saved.Environment.ApiKey);
+                Assert.Equal("8080", saved.Environment.JamcProxy.Port);
+            }
+        }
+
+        [Fact]
         public void Secrets_AreMaskedInTheLoggedArguments()
         {
             using (var folder = new ConsoleFolder())
