@@ -62,7 +62,7 @@ namespace Explorer.Jam.Service
       try
       {
         // generate the key from the shared secret and the salt
-        var key = new Rfc2898DeriveBytes(SS.ToString(), Salt);
+        var key = new Rfc2898DeriveBytes(new System.Net.NetworkCredential(string.Empty, SS).Password, Salt);
 
         // Create a RijndaelManaged object
         aesAlg = new RijndaelManaged();
@@ -116,7 +116,7 @@ namespace Explorer.Jam.Service
       try
       {
         // generate the key from the shared secret and the salt
-        var key = new Rfc2898DeriveBytes(SS.ToString(), Salt);
+        var key = new Rfc2898DeriveBytes(new System.Net.NetworkCredential(string.Empty, SS).Password, Salt);
 
         // Declare the streams used to decrypt to an in memory array of bytes.
         using (MemoryStream msDecrypt = new MemoryStream(Convert.FromBase64String(cipherText)))

@@ -269,7 +269,7 @@ namespace Explorer.Jam.Service
         catch (Exception e)
         {
           _trace.DebugFormat("JamcService.UpdateHpPrinterDetails FirstPass -> Error retrieve serialized counters for device: {0} response content: {1}", printer.Addressing.IPAddress, responseContent);
-          printer.SerializedCounters = Base64Encode(e.Message);
+          printer.ErrorsMessage = Base64Encode(JsonConvert.SerializeObject(e.Message));
         }
         deviceRequests.Clear();
       }
@@ -301,7 +301,7 @@ namespace Explorer.Jam.Service
           {
             responseContent = executeResult.Content;
 
-            var deviceId = JsonConvert.DeserializeObject<DeficeConfigDataResponse>(responseContent).Results.FirstOrDefault()?.DeviceIdentifier?.DeviceIdentity?.DeviceId;
+            var deviceId = JsonConvert.DeserializeObject<DeficeConfigDataResponse>(responseContent).Results?.FirstOrDefault()?.DeviceIdentifier?.DeviceIdentity?.DeviceId;
             if (deviceId != null)
             {
               printer.DeviceIdentity = new DeviceIdentity { DeviceId = deviceId };
@@ -318,7 +318,7 @@ namespace Explorer.Jam.Service
         catch (Exception e)
         {
           _trace.DebugFormat("JamcService.UpdateHpPrinterDetails -> SecondPass Error retrieve serialized counters for device: " + printer.Addressing.IPAddress + " response content: " + responseContent);
-          printer.SerializedCounters = Base64Encode(e.Message);
+          printer.ErrorsMessage = Base64Encode(JsonConvert.SerializeObject(e.Message));
         }
         deviceRequests.Clear();
       }

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using Explorer.Jam.Console;
 using Explorer.Jam.Model;
 using Explorer.Jam.Service;
@@ -127,6 +131,37 @@ namespace FleetManager.Tests.Console
                 Assert.Equal((int)ExplorerDataJamStatusEnum.RunningAsService, folder.Run());
                 Assert.True(folder.Connector.Registered);
                 Assert.Null(folder.LastUpload);
+            }
+        }
+
+        [Fact]
+        public void DeviceData_AnAnswerThatCannotBeReadIsAnErrorInEitherPass()
+        {
+            // The connector's settings address (port 12350) answers the first printer with what is no
+            // JSON, the second with no device id and then, in the second pass, with no JSON again.
+            var answers = new Queue<string>(new[] { "<html>", "{\"Results\":[]}", "<html>" });
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:12350/");
+                listener.Start();
+                new Thread(() =>
+                {
+                    while (answers.Count > 0)
+                    {
+                        var context = listener.GetContext();
+                        var body = Encoding.UTF8.GetBytes(answers.Dequeue());
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+                var jamc = new JamcService();
+                jamc.Setup("isv", new ProxyInfo(), LogManager.GetLogger("tests"), new LocalConfiguration());
+                var printers = new[] { "10.0.0.1", "10.0.0.2" }.Select(ip => new DeviceIdentifier { Addressing = new Addressing { IPAddress = ip } }).ToList();
+
+                jamc.UpdateHpPrinterDetails(printers, null);
+
+                Assert.All(printers, p => Assert.Null(p.SerializedCounters));
+                Assert.All(printers, p => Assert.NotNull(p.ErrorsMessage));
             }
         }
 
