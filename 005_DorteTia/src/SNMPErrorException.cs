@@ -21,7 +21,7 @@ namespace DorteTia
         {
         }
 
-        public virtual string ToString()
+        public override string ToString()
         {
             System.Text.StringBuilder s = null;
             string rv = null;

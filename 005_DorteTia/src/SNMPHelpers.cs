@@ -74,6 +74,11 @@ namespace DorteTia {
                     foreach (SNMPObject obj2 in reqobjs) {
                         obj2.Request.Free();
                     }
+                    // The results were copied out, so the request and the agent go here, as in Walk.
+                    if (req != null) {
+                        req.Dispose();
+                    }
+                    agent.Dispose();
                 }
             }
             finally {}
@@ -167,7 +172,8 @@ namespace DorteTia {
                                     cont = cont & (firstobj.CompareOID(oid) != 0);
                                 }
                                 if (lexLimit) {
-                                    cont = cont & (oid.Length >= lexOid.Length && oid.Substring(0, lexOid.Length).Equals(lexOid));
+                                    cont = cont & (oid.Length >= lexOid.Length && oid.Substring(0, lexOid.Length).Equals(lexOid)
+                                                   && (oid.Length == lexOid.Length || oid[lexOid.Length] == '.'));
                                 }
                                 // The agent name is copied before Request is cleared below,
                                 // because the address is no longer reachable through it
@@ -243,8 +249,11 @@ namespace DorteTia {
                 System.Diagnostics.Debug.WriteLine(req.GetErrorAsString());
             }
             // Results are returned whether the set succeeded, timed out or failed; outcome is only
-            // written to debug output.
-            return req.Results;
+            // written to debug output. They are copied out before the request and the agent go.
+            List<SNMPObject> results = new List<SNMPObject>(req.Results);
+            req.Dispose();
+            agent.Dispose();
+            return results;
         }
     }
 }

@@ -74,16 +74,16 @@ namespace DorteTia
         }
 
         /// <summary>
-        /// Adding to or removing from the map takes no lock here, unlike Get and OnDispose.
+        /// Adding to or removing from the map takes the map's lock, as Get and OnDispose do.
         /// </summary>
         internal void AddToRequestMap(int id, SNMPRequest request)
         {
-            _requests[id] = request;
+            lock (_requests) { _requests[id] = request; }
         }
 
         internal void RemoveFromRequestMap(int id)
         {
-            _requests.Remove(id);
+            lock (_requests) { _requests.Remove(id); }
         }
 
         internal SNMPRequest Get(int id)
@@ -107,7 +107,7 @@ namespace DorteTia
 
         /// <summary>
         /// Only ids still present in the map are cancelled with the session, so repeated cancels of
-        /// the same id are harmless.
+        /// the same id are harmless; once an owned session is disposed, its messages went with it.
         /// </summary>
         internal unsafe void Cancel(int id)
         {
@@ -115,7 +115,9 @@ namespace DorteTia
 
             request = Get(id);
             if (request != null) {
-                Module1.SnmpCancelMsg(this._session._hSession, id);
+                if (this._session != null) {
+                    Module1.SnmpCancelMsg(this._session._hSession, id);
+                }
                 RemoveFromRequestMap(id);
             }
         }
@@ -143,10 +145,10 @@ namespace DorteTia
                 _session = null;
             }
             // Monitor is reentrant, so Cancel's Get can take the same lock while this loop holds
-            // it.
+            // it; the loop runs over a copy, as Cancel removes each id from the map.
             Monitor.Enter(_requests);
             try {
-                Dictionary<int, SNMPRequest>.Enumerator e = _requests.GetEnumerator();
+                Dictionary<int, SNMPRequest>.Enumerator e = new Dictionary<int, SNMPRequest>(_requests).GetEnumerator();
                 while (e.MoveNext()) {
                     entry = e.Current;
                     Cancel(entry.Key);

@@ -13,8 +13,7 @@ namespace DorteTia
             _agents=new System.Collections.Generic.List<SNMPRemoteAgent>();
         }
         /// <summary>
-        /// Only empties the list and does not dispose the agents; Dispose relies on this, so
-        /// disposing the collection leaves agent cleanup to Clear.
+        /// Only empties the list and does not dispose the agents; Clear disposes them.
         /// </summary>
         private void InternalCtor()
         {
@@ -82,7 +81,7 @@ namespace DorteTia
             if (disposing)
             {
                 // Free your managed resources.
-                InternalCtor();
+                Clear();
             }
         }
 

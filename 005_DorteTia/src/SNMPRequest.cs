@@ -258,8 +258,8 @@ namespace DorteTia
         }
             
         /// <summary>
-        /// No-op unless ongoing; removes the id from the agent map and clears the event so a later
-        /// wait does not see a stale signal.
+        /// No-op unless ongoing; removes the id from the agent map and signals the event, so a
+        /// thread in Wait, or a later Wait, returns.
         /// </summary>
         public unsafe void Cancel()
         {
@@ -280,7 +280,7 @@ namespace DorteTia
                 _error = 0;
                 _state = 6;
                 void* hWait = (void*)_hWait;
-                Module1.ResetEvent(hWait);
+                Module1.SetEvent(hWait);
             }
         }
 
@@ -452,8 +452,7 @@ namespace DorteTia
             }
             s.Append("] = [");
             i = 0;
-            // The value list also enumerates the request objects, not the results.
-            List<SNMPObject>.Enumerator valueEnumerator = _requests.GetEnumerator();
+            List<SNMPObject>.Enumerator valueEnumerator = _results.GetEnumerator();
             while (valueEnumerator.MoveNext()) {
                 @object1 = valueEnumerator.Current;
                 if (i++ > 0) {

@@ -116,7 +116,11 @@ namespace DorteTia
                 hWaits[index++] = (IntPtr)r._hWait;
             }
             // Waits for all handles at once, so this returns only when every request has signalled
-            // or the timeout expires; with an empty list the count passed is zero.
+            // or the timeout expires; an empty batch has nothing to wait for.
+            if (count == 0)
+            {
+                return;
+            }
             uint idx = WaitForMultipleObjects((uint)_requests.Count, hWaits, true, timeout);
             foreach (SNMPRequest r in _requests)
             {

@@ -11,8 +11,8 @@ namespace DorteTia
 	public class SNMPSession : IDisposable
 	{
 		/// <summary>
-		/// Process-wide count of sessions; CloseSession decrements it without a lock or a lower
-		/// bound, so a second close drives it below zero.
+		/// Process-wide count of open sessions, changed under the id map's lock; a session counts
+		/// down once, however often it is closed.
 		/// </summary>
 		internal static int _sessions = 0;
 		internal static Dictionary<int,SNMPSession> _sessionsById = new Dictionary<int,SNMPSession>();
@@ -46,8 +46,8 @@ namespace DorteTia
 			{
 				_sessionId = ++_lastSessionId;
 				_sessionsById[_sessionId] = this;
+				++_sessions;
 			}
-			++_sessions;
 			manager.RegisterSession(this);
 		}
 
@@ -139,9 +139,7 @@ namespace DorteTia
 			_callbackDelegate = null;
 			// The id map is locked on itself, while the handle is guarded by the type lock, so
 			// these two pieces of state use separate locks.
-			lock (_sessionsById) { _sessionsById.Remove(_sessionId); }
-
-			--_sessions;
+			lock (_sessionsById) { if (_sessionsById.Remove(_sessionId)) --_sessions; }
 
 			_remoteAgents.Clear();
 

@@ -35,6 +35,11 @@ namespace FleetManager.Tests.Snmp
             Assert.Equal(3, SNMPHelpers.Walk("1.3.6.1.2.1.1", Host, "public", Port, false, true, true, 2000, 3, 30000, out value).Count);
 
             Assert.Throws<TimeoutException>(() => SNMPHelpers.Walk("1.3.6.1.2.1.1", Host, "public", Port, false, true, true, 2000, 10, -1, out value));
+
+            // Community "system" sees the snmp group (1.3.6.1.2.1.11) right after the system group.
+            var system = SNMPHelpers.Walk("1.3.6.1.2.1.1", Host, "system", Port, false, true, true, 2000, 1000, 30000, out value);
+            Assert.Contains(system, r => r.OID == SysName);
+            Assert.All(system, r => Assert.StartsWith("1.3.6.1.2.1.1.", r.OID));
         }
 
         [Fact]
@@ -50,7 +55,7 @@ namespace FleetManager.Tests.Snmp
         public void Request_DisplaysItsTypeStateAndError()
         {
             var request = new SNMPRemoteAgentSetRequest(new List<SNMPObject> { new SNMPObject(SysContact) }, null);
-            Assert.Equal("SET Request: NONE(0) [" + SysContact + "] = [" + SysContact + " = NULL: ]", request.GetDisplayInformation());
+            Assert.Equal("SET Request: NONE(0) [" + SysContact + "] = []", request.GetDisplayInformation());
 
             using (var agent = new SNMPRemoteAgent(Host, "public", (uint)Port, null))
             {
@@ -65,6 +70,29 @@ namespace FleetManager.Tests.Snmp
                 Assert.Equal(2, refused.GetError());
                 Assert.Equal("No such name", refused.GetErrorAsString());
                 Assert.StartsWith("SET Request: ERROR(2) [", refused.GetDisplayInformation());
+
+                var name = new SNMPRemoteAgentGetRequest(new List<SNMPObject> { new SNMPObject(SysName) }, null);
+                name.Execute(agent);
+                name.Wait(2000);
+                Assert.Equal("GET Request: SUCCEEDED(0) [" + SysName + "] = [" + SysName + " = OCTETS: printer-standin]", name.GetDisplayInformation());
+            }
+        }
+
+        [Fact]
+        public void Request_CancelledWakesItsWaitBeforeTheTimeout()
+        {
+            // Ten seconds stands for a wait without end, which would outlive the test run.
+            using (var agent = new SNMPRemoteAgent(Host, "public", (uint)FleetManager.Tests.Service.ServiceFolder.FreePort(), null))
+            {
+                var request = new SNMPRemoteAgentGetRequest(new List<SNMPObject> { new SNMPObject(SysName) }, null);
+                request.Execute(agent);
+                var waiting = new System.Threading.Thread(() => request.Wait(10000)) { IsBackground = true };
+                waiting.Start();
+
+                request.Cancel();
+
+                Assert.True(waiting.Join(5000));
+                Assert.True(request.IsTerminated() && !request.TimedOut());
             }
         }
 
@@ -83,6 +111,24 @@ namespace FleetManager.Tests.Snmp
         }
 
         [Fact]
+        public void Agents_DisposingReleasesEachAgentAndCancelsWhatItHasPending()
+        {
+            using (var session = new SNMPSession())
+            {
+                var agents = new SNMPRemoteAgents();
+                agents.Add(Host, "public", (uint)Port, session);
+                agents.Add(Host, "public", (uint)Port, null);
+                var pending = new SNMPRemoteAgentGetRequest(new List<SNMPObject> { new SNMPObject(SysName) }, null);
+                pending.Execute(agents.Get(1));
+
+                agents.Dispose();
+
+                Assert.Empty(session._remoteAgents);
+                pending.Dispose();
+            }
+        }
+
+        [Fact]
         public void Exceptions_DisplayTheirNumberLevelAndSource()
         {
             var error = new SNMPErrorException(5, 0, "Wait failed", null, "SNMPRequest.cpp", 262, "Oct  5 2022", "09:53:59", "0.5");
@@ -92,6 +138,7 @@ namespace FleetManager.Tests.Snmp
             Assert.Equal("error SNMP5: Wait failed. [SNMPRequest.cpp(262) v0.5 Oct  5 2022 09:53:59]", error.ToString());
             Assert.Equal("warning SNMP2: Late.", warning.ToString());
             Assert.Equal("Outer.\n    Inner.", chained.ToStringStack());
+            Assert.Equal("Outer.\n    error SNMP5: Wait failed. [SNMPRequest.cpp(262) v0.5 Oct  5 2022 09:53:59]", new SNMPException("Outer", error).ToStringStack());
         }
     }
 }
