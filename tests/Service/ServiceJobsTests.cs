@@ -97,6 +97,8 @@ namespace FleetManager.Tests.Service
                     Assert.Contains(zip.EntryFileNames, n => n.EndsWith(ServiceFolder.ConfigFileName));
                 }
             }
+            // The service logs keep the agent's own log folder as Agent/Log.
+            Assert.Contains(zips, upload => { using (var zip = ZipFile.Read(upload)) return zip.EntryFileNames.Contains("Agent/Log/agent.txt"); });
             // The zips are deleted once sent.
             Assert.Empty(Directory.GetFiles(".", "*.zip"));
         }
@@ -153,11 +155,16 @@ namespace FleetManager.Tests.Service
         [Fact]
         public void Poll_UpdatesTheAgentOnceTheIdentityTrustsIt()
         {
-            Directory.CreateDirectory("Agent");
-            ServeZip("AgentUpdate.zip", "SNMPAgent.exe", "SNMPAgent.exe.config");
+            Directory.CreateDirectory(Path.Combine("Agent", "Update", "Extract"));
+            File.WriteAllText(Path.Combine("Agent", "Update", "Extract", "Left.dll"), "from an earlier update");
+            ServeZip("AgentUpdate.zip", "SNMPAgent.exe", "SNMPAgent.exe.config", "SNMPAgent.Core.dll");
             _folder.ServeRunInfo("<UpdateAgent>true</UpdateAgent>");
 
             _folder.NewRun().RequestAndExecute();
+
+            // Each executable and library of this package is checked, and nothing else is copied.
+            Assert.Contains("component=SNMPAgent.Core.dll&status=check&message=0", _folder.Requests);
+            Assert.False(File.Exists(Path.Combine("Agent", "Left.dll")));
 
             Assert.Equal("content of SNMPAgent.exe", File.ReadAllText(Path.Combine("Agent", "SNMPAgent.exe")));
             Assert.True(File.Exists(Path.Combine("Agent", "SNMPAgent.exe.config")));
@@ -176,6 +183,7 @@ namespace FleetManager.Tests.Service
             {
                 zip.AddFile(Path.Combine(_folder.PortalFolder, "SyriVik.eXplorer.Identity.exe"), "");
                 zip.AddEntry("identity.dat", "new identity data");
+                zip.AddEntry("SyriVik.eXplorer.Identity.Core.dll", "library");
                 zip.Save(Path.Combine(_folder.PortalFolder, "IdentityUpdate.zip"));
             }
             _folder.ServeRunInfo("<UpdateIdentity>true</UpdateIdentity>");
@@ -184,6 +192,7 @@ namespace FleetManager.Tests.Service
 
             Assert.Equal("new identity data", File.ReadAllText("identity.dat"));
             Assert.Contains("component=SyriVik.eXplorer.Identity.exe&status=check&message=0", _folder.Requests);
+            Assert.Contains("component=SyriVik.eXplorer.Identity.Core.dll&status=check&message=0", _folder.Requests);
             Assert.Contains("component=SyriVik.eXplorer.Identity.exe&status=replace&message=ok", _folder.Requests);
         }
 

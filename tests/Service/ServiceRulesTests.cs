@@ -89,8 +89,14 @@ namespace FleetManager.Tests.Service
             Assert.Equal("proxy.local-8080", settings.ProxyServerAndPortLegacy);
             Assert.Equal("proxy.local:8080", settings.ProxyServerAndPort);
             Assert.Equal("http://x:y", settings.ProxyPasswordEncrypted);
-            // A switch without a colon gets the whole argument as its value, which is not "true".
+            // A switch without a colon has an empty value, which is not "true".
             Assert.False(settings.IsLocalSystem);
+
+            // The service password goes on the command line encrypted, as the proxy password does.
+            settings.ServicePassword = "service secret";
+            var args = settings.ToArgs();
+            Assert.DoesNotContain("service secret", args);
+            Assert.Equal("service secret", new ExplorerSettings(args.Split(' ')).ServicePassword);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace SyriVik.eXplorer.Configuration
         try
         {
             // generate the key from the shared secret and the salt
-            Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(CryptoHelper.SS.ToString(), _salt);
+            Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(new System.Net.NetworkCredential(string.Empty, CryptoHelper.SS).Password, _salt);
 
             // Create a RijndaelManaged object
             aesAlg = new RijndaelManaged();
@@ -110,7 +110,7 @@ namespace SyriVik.eXplorer.Configuration
         try
         {
             // generate the key from the shared secret and the salt
-            Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(CryptoHelper.SS.ToString(), _salt);
+            Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(new System.Net.NetworkCredential(string.Empty, CryptoHelper.SS).Password, _salt);
 
             // Create the streams used for decryption.
             using (MemoryStream msDecrypt = new MemoryStream(Convert.FromBase64String(cipherText)))

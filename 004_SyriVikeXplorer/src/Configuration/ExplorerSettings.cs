@@ -340,10 +340,9 @@ namespace SyriVik.eXplorer.Configuration
           string param = indexofSep >= 0 ? arg1.Split(':')[0] : arg1;
 
           string value = "";
-          if (indexofSep < arg.Length)
+          if (indexofSep >= 0)
           {
-            // With no colon IndexOf returns -1, so the whole argument, prefix included, becomes
-            // the value.
+            // A switch without a colon keeps the empty value.
             value = arg.Substring(arg.IndexOf(":") + 1);
           }
 
@@ -360,7 +359,8 @@ namespace SyriVik.eXplorer.Configuration
               ServiceAccount = value;
               break;
             case "sp":
-              ServicePassword = value;
+              // Encrypted, as ToArgs writes it.
+              ServicePassword = CryptoHelper.DecryptStringAES(value);
               break;
             case "hasproxy":
               if (value != null)

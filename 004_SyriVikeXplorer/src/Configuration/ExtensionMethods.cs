@@ -17,7 +17,7 @@ namespace SyriVik.eXplorer.Configuration
     public static string ToArgs(this ExplorerSettings es)
     {
       // Builds switches in the format the ExplorerSettings(args) constructor parses; the account
-      // and proxy user are quoted so that spaces survive.
+      // and proxy user are quoted so that spaces survive, and both passwords go encrypted.
       return string.Format(
         "-islocalsystem:{0} " +
         "-sa:\"{1}\" " +
@@ -31,7 +31,7 @@ namespace SyriVik.eXplorer.Configuration
         "-isserviceuser:{9}",
         es.IsLocalSystem ? "true" : "false",
         es.ServiceAccount,
-        es.ServicePassword,
+        CryptoHelper.EncryptStringAES(es.ServicePassword),
         es.HasProxy ? "true" : "false",
         es.ProxyServer,
         es.ProxyPort,

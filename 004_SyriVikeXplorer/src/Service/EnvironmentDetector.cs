@@ -50,7 +50,7 @@ namespace SyriVik.eXplorer.Service
             try
             {
                 // FirstOrDefault().ToString() throws when WMI returns no row or a null value. The
-                // empty catch then drops every field after that point, and the partial info is
+                // catch logs it and every field after that point stays unset; the partial info is
                 // still uploaded.
                 info.Manufacturer = new ManagementObjectSearcher("select Manufacturer from Win32_ComputerSystem").Get().Cast<ManagementObject>().Select(x => x.GetPropertyValue("Manufacturer")).FirstOrDefault().ToString();
                 info.Model = new ManagementObjectSearcher("select Model from Win32_ComputerSystem").Get().Cast<ManagementObject>().Select(x => x.GetPropertyValue("Model")).FirstOrDefault().ToString();
@@ -141,8 +141,9 @@ namespace SyriVik.eXplorer.Service
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LoggingService.Log.Error(ex);
             }
 
             string machineName = "";

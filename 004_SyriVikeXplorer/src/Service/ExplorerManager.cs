@@ -138,8 +138,13 @@ namespace SyriVik.eXplorer.Service
             catch (Exception) { LoggingService.Log.Debug("Cannot obtain MachineName."); }
             try
             {
-                // CreateDirectory also creates the Agent and Update parents, so the download
+                // What an earlier update left in Extract goes first, so only this package is
+                // copied. CreateDirectory also creates the Agent and Update parents, so the download
                 // destination folder exists before the request.
+                if (Directory.Exists(@"./Agent/Update/Extract"))
+                {
+                    Directory.Delete(@"./Agent/Update/Extract", true);
+                }
                 if (!Directory.Exists(@"./Agent/Update/Extract"))
                 {
                     LoggingService.Log.Info(@"Creating directory Agent/Update/Extract...");
@@ -164,8 +169,7 @@ namespace SyriVik.eXplorer.Service
                     null);
 
                 LoggingService.Log.Debug("Extracting files ...");
-                // Overwrites files of the same name. Files already in Extract from an earlier run
-                // stay there alongside the new ones.
+                // Overwrites files of the same name in the emptied Extract.
                 _zip.ExtractZip(dest, @"./Agent/Update/Extract");
 
                 LoggingService.Log.Debug("DownloadAgentUpdate returning true ...");
@@ -179,9 +183,9 @@ namespace SyriVik.eXplorer.Service
         }
 
         /// <summary>
-        /// Trust-checks the extracted agent and reports the result. It then waits until the running
-        /// agent has stopped before copying the update over it. Returns false only when the check
-        /// fails; otherwise it loops until the copy succeeds.
+        /// Trust-checks the extracted agent and every other executable and library and reports each
+        /// result. It then waits until the running agent has stopped before copying the update over
+        /// it. Returns false only when a check fails; otherwise it loops until the copy succeeds.
         /// </summary>
         private bool ReplaceAgent()
         {
@@ -191,56 +195,62 @@ namespace SyriVik.eXplorer.Service
             // which returns false.
             ExplorerSettings explorerSettings = null;
             string machineName = "";
-            // Only this executable is trust-checked and named in the reports, while CopyAll below
-            // copies everything extracted.
+            // The agent names the replace report; it and every other executable and library that
+            // CopyAll below copies are trust-checked first.
             string component = "SNMPAgent.exe";
             try
             {
                 explorerSettings = _settingsManager.LoadExplorerSettings();
                 machineName = Environment.MachineName;
             }
-            catch (Exception) { LoggingService.Log.Debug("Cannot obtain MachineName."); }
+            catch (Exception ex) { LoggingService.Log.Debug("Cannot obtain MachineName."); LoggingService.Log.Error(ex); }
             try
             {
-                // A zero exit code from the identity tool is the only result that lets the
-                // replacement proceed.
-                var psi = new ProcessStartInfo
+                var extract = new DirectoryInfo(@"Agent\Update\Extract");
+                foreach (var checkedComponent in new[] { component }.Concat(extract.GetFiles("*.*", SearchOption.AllDirectories)
+                    .Where(f => f.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase) || f.Extension.Equals(".dll", StringComparison.OrdinalIgnoreCase))
+                    .Select(f => f.FullName.Substring(extract.FullName.Length + 1))).Distinct())
                 {
-                    WorkingDirectory = @".",
-                    FileName = "SyriVik.eXplorer.Identity.exe",
-                    Arguments = "trustexecutable Agent\\Update\\Extract\\" + component + " " + explorerSettings.ToIdentityArgs(),
-                    UseShellExecute = false,
-                };
+                    // A zero exit code from the identity tool is the only result that lets the
+                    // replacement proceed.
+                    var psi = new ProcessStartInfo
+                    {
+                        WorkingDirectory = @".",
+                        FileName = "SyriVik.eXplorer.Identity.exe",
+                        Arguments = "trustexecutable Agent\\Update\\Extract\\" + checkedComponent + " " + explorerSettings.ToIdentityArgs(),
+                        UseShellExecute = false,
+                    };
 
-                _process.Start(psi);
-                // Waits up to 30 000 ms (30 s) for the check before its exit code is read.
-                _process.WaitForExit(30000);
+                    _process.Start(psi);
+                    // Waits up to 30 000 ms (30 s) for the check before its exit code is read.
+                    _process.WaitForExit(30000);
 
-                try
-                {
-                    // The exit code is sent as the message with status=check, whether it is zero
-                    // or not, before the decision below.
-                    var urlCheck = String.Format("{0}PostIdentity?systemname={1}&identifier={2}&component={3}&status=check&message={4}",
-                        explorerSettings.WebServerUrl, machineName, explorerSettings.Identifier, component, _process.ExitCode);
-                    _webServices.DoRequest("request", urlCheck,
-                        explorerSettings.HasProxy ? explorerSettings.ProxyServerAndPortLegacy : "",
-                        "",
-                        explorerSettings.HasProxyAuth ? explorerSettings.ProxyUsername : "",
-                        explorerSettings.HasProxyAuth ? explorerSettings.ProxyPasswordEncrypted : "",
-                        explorerSettings.IsServiceUser,
-                        "",
-                        null);
-                }
-                catch (Exception ex)
-                {
-                    LoggingService.Log.Error(ex);
-                }
+                    try
+                    {
+                        // The exit code is sent as the message with status=check, whether it is zero
+                        // or not, before the decision below.
+                        var urlCheck = String.Format("{0}PostIdentity?systemname={1}&identifier={2}&component={3}&status=check&message={4}",
+                            explorerSettings.WebServerUrl, machineName, explorerSettings.Identifier, checkedComponent, _process.ExitCode);
+                        _webServices.DoRequest("request", urlCheck,
+                            explorerSettings.HasProxy ? explorerSettings.ProxyServerAndPortLegacy : "",
+                            "",
+                            explorerSettings.HasProxyAuth ? explorerSettings.ProxyUsername : "",
+                            explorerSettings.HasProxyAuth ? explorerSettings.ProxyPasswordEncrypted : "",
+                            explorerSettings.IsServiceUser,
+                            "",
+                            null);
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggingService.Log.Error(ex);
+                    }
 
-                // Any non-zero code aborts the replacement, and nothing from Extract is copied.
-                if (_process.ExitCode != 0)
-                {
-                    LoggingService.Log.Debug("Identity ExitCode " + _process.ExitCode);
-                    return false;
+                    // Any non-zero code aborts the replacement, and nothing from Extract is copied.
+                    if (_process.ExitCode != 0)
+                    {
+                        LoggingService.Log.Debug("Identity ExitCode " + _process.ExitCode);
+                        return false;
+                    }
                 }
             }
             catch (Exception ex)
@@ -400,8 +410,9 @@ namespace SyriVik.eXplorer.Service
                                     .ToList())
                                 {
                                     // Keeps the subfolder relative to Agent\Log, e.g. a file in
-                                    // ...\Agent\Log\sub is stored under Agent\Log\sub.
-                                    zip.AddFile(f.FullName, string.Format(@"Agent\Log\{0}", f.DirectoryName.Replace(logDir.FullName + "\\", string.Empty)));
+                                    // ...\Agent\Log\sub is stored under Agent\Log\sub, one in
+                                    // Agent\Log itself under Agent\Log.
+                                    zip.AddFile(f.FullName, string.Format(@"Agent\Log\{0}", f.DirectoryName.Substring(logDir.FullName.Length).TrimStart(Path.DirectorySeparatorChar)));
                                 }
                             }
 

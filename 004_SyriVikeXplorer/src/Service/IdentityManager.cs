@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using SyriVik.eXplorer.Configuration;
 
@@ -8,7 +9,8 @@ namespace SyriVik.eXplorer.Service
 {
     /// <summary>
     /// Downloads a packaged Identity tool from the web server, has the current Identity tool vet
-    /// the new executable, and only then copies the package over the working directory.
+    /// the new executables and libraries, and only then copies the package over the working
+    /// directory.
     /// </summary>
     public class IdentityManager
     {
@@ -146,48 +148,57 @@ namespace SyriVik.eXplorer.Service
             catch (Exception ex)
             {
                 LoggingService.Log.Debug("Cannot obtain MachineName.");
+                LoggingService.Log.Error(ex);
             }
             try
             {
-                var processStartInfo = new ProcessStartInfo
+                // The identity program and every other executable and library that CopyAll below
+                // copies are trust-checked first.
+                var extract = new DirectoryInfo(@"Update\Extract");
+                foreach (var checkedComponent in new[] { what }.Concat(extract.GetFiles("*.*", SearchOption.AllDirectories)
+                    .Where(f => f.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase) || f.Extension.Equals(".dll", StringComparison.OrdinalIgnoreCase))
+                    .Select(f => f.FullName.Substring(extract.FullName.Length + 1))).Distinct())
                 {
-                    WorkingDirectory = ".",
-                    FileName = "SyriVik.eXplorer.Identity.exe",
-                    Arguments = @"trustexecutable Update\Extract\" + what + " " + explorerSettings.ToIdentityArgs(),
-                    UseShellExecute = false,
-                };
-                _process.Start(processStartInfo);
-                // Waits at most 30 seconds for the check to finish.
-                _process.WaitForExit(30 * 1000);
+                    var processStartInfo = new ProcessStartInfo
+                    {
+                        WorkingDirectory = ".",
+                        FileName = "SyriVik.eXplorer.Identity.exe",
+                        Arguments = @"trustexecutable Update\Extract\" + checkedComponent + " " + explorerSettings.ToIdentityArgs(),
+                        UseShellExecute = false,
+                    };
+                    _process.Start(processStartInfo);
+                    // Waits at most 30 seconds for the check to finish.
+                    _process.WaitForExit(30 * 1000);
 
-                try
-                {
-                    // Reports the check's exit code to the server whatever it is; a failed report
-                    // is only logged and does not stop the update.
-                    var requestUrl = $"{explorerSettings.WebServerUrl}PostIdentity?systemname={systemName}&identifier={explorerSettings.Identifier}&component={what}&status=check&message={_process.ExitCode}";
-                    _webServices.DoRequest(
-                        action: "request",
-                        requestUrl: requestUrl,
-                        proxyServerAndPort: explorerSettings.HasProxy ? explorerSettings.ProxyServerAndPortLegacy : "",
-                        fileName: "",
-                        proxyUsername: explorerSettings.HasProxyAuth ? explorerSettings.ProxyUsername : "",
-                        proxyPassword: explorerSettings.HasProxyAuth ? explorerSettings.ProxyPasswordEncrypted : "",
-                        useServiceCredentials: explorerSettings.IsServiceUser,
-                        boundaryHeader: "",
-                        bytes: null
-                        );
-                }
-                catch (Exception ex)
-                {
-                    LoggingService.Log.Error(ex);
-                }
+                    try
+                    {
+                        // Reports the check's exit code to the server whatever it is; a failed report
+                        // is only logged and does not stop the update.
+                        var requestUrl = $"{explorerSettings.WebServerUrl}PostIdentity?systemname={systemName}&identifier={explorerSettings.Identifier}&component={checkedComponent}&status=check&message={_process.ExitCode}";
+                        _webServices.DoRequest(
+                            action: "request",
+                            requestUrl: requestUrl,
+                            proxyServerAndPort: explorerSettings.HasProxy ? explorerSettings.ProxyServerAndPortLegacy : "",
+                            fileName: "",
+                            proxyUsername: explorerSettings.HasProxyAuth ? explorerSettings.ProxyUsername : "",
+                            proxyPassword: explorerSettings.HasProxyAuth ? explorerSettings.ProxyPasswordEncrypted : "",
+                            useServiceCredentials: explorerSettings.IsServiceUser,
+                            boundaryHeader: "",
+                            bytes: null
+                            );
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggingService.Log.Error(ex);
+                    }
 
-                // A non-zero exit code means the new executable was not accepted, so the extracted
-                // files are never copied into place.
-                if (_process.ExitCode != 0)
-                {
-                    LoggingService.Log.Debug($"Identity ExitCode {_process.ExitCode}");
-                    return;
+                    // A non-zero exit code means the new executable was not accepted, so the extracted
+                    // files are never copied into place.
+                    if (_process.ExitCode != 0)
+                    {
+                        LoggingService.Log.Debug($"Identity ExitCode {_process.ExitCode}");
+                        return;
+                    }
                 }
             }
             catch (Exception ex)

@@ -11,8 +11,8 @@ namespace SyriVik.eXplorer.Service
             using (var ms = new MemoryStream())
             {
                 serializer.WriteObject(ms, obj);
-                // The bytes are decoded with the system's default ANSI code page, not UTF-8.
-                var retVal = System.Text.Encoding.Default.GetString(ms.ToArray());
+                // The serializer writes UTF-8.
+                var retVal = System.Text.Encoding.UTF8.GetString(ms.ToArray());
                 ms.Dispose();
                 return retVal;
             }

@@ -21,6 +21,12 @@ namespace SyriVik.eXplorer.Service
 
         private IContainer components;
 
+        /// <summary>
+        /// Set while the service runs, reset while it is paused; both loops wait on it before each
+        /// turn.
+        /// </summary>
+        private readonly ManualResetEvent _running = new ManualResetEvent(true);
+
         public MainService()
         {
             InitializeComponent();
@@ -68,7 +74,7 @@ namespace SyriVik.eXplorer.Service
             var checkJamc = false;
             // The first server poll waits one minute after start.
             Thread.Sleep(60 * 1000);
-            while (!IsStopped)
+            while (_running.WaitOne() && !IsStopped)
             {
                 var run = new Run(new SettingsManager(), new WebServices(), new Process(), new FileSystem(), new Zip())
                 {
@@ -92,7 +98,7 @@ namespace SyriVik.eXplorer.Service
 
         private void LoopCleaner(object state)
         {
-            while (!IsStopped)
+            while (_running.WaitOne() && !IsStopped)
             {
                 var cleaner = new Cleaner(new FileSystem());
                 cleaner.Execute();
@@ -110,22 +116,22 @@ namespace SyriVik.eXplorer.Service
         protected override void OnStop()
         {
             IsStopped = true;
+            _running.Set();
             base.OnStop();
         }
 
         /// <summary>
-        /// Pause sets the same stop flag as Stop, so both loops exit and Continue does not restart
-        /// them.
+        /// Pause holds both loops before their next turn, and Continue lets them go on.
         /// </summary>
         protected override void OnPause()
         {
-            IsStopped = true;
+            _running.Reset();
             base.OnPause();
         }
 
         protected override void OnContinue()
         {
-            IsStopped = false;
+            _running.Set();
             base.OnContinue();
         }
 

@@ -39,7 +39,7 @@ namespace SyriVik.eXplorer.Service
                 .Where(network => network.NetworkInterfaceType != NetworkInterfaceType.Unknown)
                 .Where(network => network.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 .Select(network => network.GetIPProperties())
-                .Where(ipProps => ipProps.GatewayAddresses.All(gateway => gateway.Address != zeroConf))
+                .Where(ipProps => ipProps.GatewayAddresses.All(gateway => !gateway.Address.Equals(zeroConf)))
                 .SelectMany(ipProps => ipProps.UnicastAddresses.Where(ucAddress => hostAddresses.Contains(ucAddress.Address)))
                 .Where(ucAddress => hostAddresses.Contains(ucAddress.Address) &&
                                                       ucAddress.Address.AddressFamily == AddressFamily.InterNetwork)

@@ -24,7 +24,7 @@ namespace SyriVik.eXplorer.Service
         {
             get
             {
-                return _process != null ? _process.ExitCode : -999;
+                return _process != null && _process.HasExited ? _process.ExitCode : -999;
             }
         }
 

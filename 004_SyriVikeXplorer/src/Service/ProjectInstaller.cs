@@ -16,8 +16,10 @@ namespace SyriVik.eXplorer.Service
             InitializeComponent();
             this.AfterInstall += delegate
             {
-                ServiceController service = new ServiceController("SyriVik.eXplorer.Service");
-                service.Start();
+                using (ServiceController service = new ServiceController("SyriVik.eXplorer.Service"))
+                {
+                    service.Start();
+                }
             };
         }
 

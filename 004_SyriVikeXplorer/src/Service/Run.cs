@@ -342,7 +342,7 @@ namespace SyriVik.eXplorer.Service
                         {
                             LoggingService.Log.Error(String.Format("Unable to create browser command file for {0}.", commandArgument.CommandLine));
                             LoggingService.Log.Error(ex);
-                            return;
+                            continue;
                         }
                         arg = String.Format("{0}:{1} ", commandArgument.CommandLine, browserCommandFileName);
                     }
@@ -357,7 +357,7 @@ namespace SyriVik.eXplorer.Service
                         {
                             LoggingService.Log.Error(String.Format("Unable to create def file for {0}.", commandArgument.CommandLine));
                             LoggingService.Log.Error(ex);
-                            return;
+                            continue;
                         }
 
                         arg += String.Format("{0} {1} -D:{2} -sid:{3}", commandArgument.CommandLine, explorerSettings.ToAgentArgs(),

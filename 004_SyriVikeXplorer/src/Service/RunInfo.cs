@@ -46,7 +46,7 @@ namespace SyriVik.eXplorer.Service
                     HasPollingInterval = true;
                 }
 
-                if (xmlDocument.SelectSingleNode("RunInfo/ServiceCommands/CheckJamc") != null)
+                if (xmlDocument.SelectSingleNode("RunInfo/ServiceCommands/CheckJamc")?.InnerText.ToLower() == "true")
                 {
                     HasCheckJamc = true;
                 }

@@ -124,9 +124,10 @@ namespace SyriVik.eXplorer.Service
                 settings = _settingsManager.LoadExplorerSettings();
                 machineName = Environment.MachineName;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 LoggingService.Log.Debug("Cannot obtain MachineName.");
+                LoggingService.Log.Error(ex);
             }
 
             try
@@ -228,9 +229,10 @@ namespace SyriVik.eXplorer.Service
                 settings = _settingsManager.LoadExplorerSettings();
                 machineName = Environment.MachineName;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 LoggingService.Log.Debug("Cannot obtain MachineName.");
+                LoggingService.Log.Error(ex);
             }
 
             try

@@ -30,10 +30,13 @@ namespace SyriVik.eXplorer.Service.Modules.Jamc
                 request.Method = "GET";
 
                 // Uses the default request timeout, unlike RegisterJamc.
-                var result = JsonHelper.Deserialize<Dtos.ConnectorState>(
-                  new StreamReader(request.GetResponse().GetResponseStream()).ReadToEnd());
+                using (var response = request.GetResponse())
+                {
+                    var result = JsonHelper.Deserialize<Dtos.ConnectorState>(
+                      new StreamReader(response.GetResponseStream()).ReadToEnd());
 
-                return result;
+                    return result;
+                }
             }
             catch (System.Net.WebException)
             {
@@ -90,15 +93,17 @@ namespace SyriVik.eXplorer.Service.Modules.Jamc
                 }
                 var data = JsonHelper.Serialize(regInfo);
 
-                // ASCII encoding turns any non-ASCII character, e.g. in a proxy password, into
-                // '?'.
-                var streamData = new System.Text.ASCIIEncoding().GetBytes(data);
+                var streamData = new System.Text.UTF8Encoding().GetBytes(data);
                 Stream requestStream = request.GetRequestStream();
                 requestStream.Write(streamData, 0, streamData.Length);
                 requestStream.Close();
 
-                var result = JsonHelper.Deserialize<Dtos.RegistrationResponse>(
-                       new StreamReader(request.GetResponse().GetResponseStream()).ReadToEnd());
+                Dtos.RegistrationResponse result;
+                using (var response = request.GetResponse())
+                {
+                    result = JsonHelper.Deserialize<Dtos.RegistrationResponse>(
+                       new StreamReader(response.GetResponseStream()).ReadToEnd());
+                }
 
                 // Guid.Parse runs only after the reply, so a malformed regKey still sends the
                 // registration before null is returned.
