@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using DorteTia;
+using FleetManager.Tests.Service;
 using Xunit;
 using static FleetManager.Tests.Snmp.SnmpJobsTests;
 
@@ -82,11 +84,11 @@ namespace FleetManager.Tests.Snmp
         public void Request_CancelledWakesItsWaitBeforeTheTimeout()
         {
             // Ten seconds stands for a wait without end, which would outlive the test run.
-            using (var agent = new SNMPRemoteAgent(Host, "public", (uint)FleetManager.Tests.Service.ServiceFolder.FreePort(), null))
+            using (var agent = new SNMPRemoteAgent(Host, "public", (uint)ServiceFolder.FreePort(), null))
             {
                 var request = new SNMPRemoteAgentGetRequest(new List<SNMPObject> { new SNMPObject(SysName) }, null);
                 request.Execute(agent);
-                var waiting = new System.Threading.Thread(() => request.Wait(10000)) { IsBackground = true };
+                var waiting = new Thread(() => request.Wait(10000)) { IsBackground = true };
                 waiting.Start();
 
                 request.Cancel();
