@@ -250,9 +250,9 @@ namespace Explorer.Jam.Service
           {
             responseContent = executeResult.Content;
 
-            var deficeConfigDataResponse = JsonConvert.DeserializeObject<DeficeConfigDataResponse>(responseContent);
+            var deviceConfigDataResponse = JsonConvert.DeserializeObject<DeviceConfigDataResponse>(responseContent);
 
-            var deviceId = deficeConfigDataResponse.Results?.FirstOrDefault()?.DeviceIdentifier?.DeviceIdentity?.DeviceId;
+            var deviceId = deviceConfigDataResponse.Results?.FirstOrDefault()?.DeviceIdentifier?.DeviceIdentity?.DeviceId;
             if (deviceId != null)
             {
               printer.DeviceIdentity = new DeviceIdentity { DeviceId = deviceId };
@@ -301,7 +301,7 @@ namespace Explorer.Jam.Service
           {
             responseContent = executeResult.Content;
 
-            var deviceId = JsonConvert.DeserializeObject<DeficeConfigDataResponse>(responseContent).Results?.FirstOrDefault()?.DeviceIdentifier?.DeviceIdentity?.DeviceId;
+            var deviceId = JsonConvert.DeserializeObject<DeviceConfigDataResponse>(responseContent).Results?.FirstOrDefault()?.DeviceIdentifier?.DeviceIdentity?.DeviceId;
             if (deviceId != null)
             {
               printer.DeviceIdentity = new DeviceIdentity { DeviceId = deviceId };

@@ -5,7 +5,7 @@ namespace Explorer.Jam.Model
   /// <summary>
   /// The connector's answer to api/deviceConfigData: one result a device asked for.
   /// </summary>
-  public class DeficeConfigDataResponse
+  public class DeviceConfigDataResponse
   {
     public List<Result> Results { get; set; }
 
