@@ -341,8 +341,7 @@ namespace Explorer.Jam.Service
         {
           if (_proxyInfo.ProxyServiceUser)
           {
-            var creds = System.Net.CredentialCache.DefaultCredentials;
-            client.Proxy.Credentials = creds;
+            client.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
           }
           else
           {

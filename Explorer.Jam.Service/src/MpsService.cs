@@ -97,7 +97,7 @@ namespace Explorer.Jam.Service
 			request.AddQueryParameter("customerCode", _customerCode);
 			request.AddQueryParameter("explorerDataIdentifier", _explorerDataIdentifier);
 
-			var response = (RestResponse<BaseResponse>)restClient.Execute<BaseResponse>(request);
+			var response = restClient.Execute<BaseResponse>(request);
 			if (response.StatusCode == HttpStatusCode.OK)
 			{
 				// A 200 reply can still carry a logical failure, so IsValid is checked before the
@@ -109,7 +109,7 @@ namespace Explorer.Jam.Service
 				// An empty key is treated as a failure, so callers never receive a null or empty
 				// key.
 				if (string.IsNullOrEmpty(result))
-					throw new InvalidOperationException(string.Format("MpsService.GetJamcRegistrationKey: Get null key"));
+					throw new InvalidOperationException("MpsService.GetJamcRegistrationKey: Get null key");
 
 				_trace.DebugFormat("MpsService.GetJamcRegistrationKey: RegistrationKey downloaded from cloud");
 				return result;
@@ -182,7 +182,7 @@ namespace Explorer.Jam.Service
             request.RequestFormat = DataFormat.Json;
 			request.AddBody(uploadHpPrintersData);
 
-            var response = (RestResponse<BaseResponse>)restClient.Execute<BaseResponse>(request);
+            var response = restClient.Execute<BaseResponse>(request);
 
 			if (response.StatusCode == HttpStatusCode.OK)
 			{
@@ -212,7 +212,7 @@ namespace Explorer.Jam.Service
 
 			var restClient = new RestClient(_baseMpsApiUri);
 			SetProxy(restClient);
-			var response = (RestResponse<BaseResponse>)restClient.Execute<BaseResponse>(request);
+			var response = restClient.Execute<BaseResponse>(request);
 
 			if (response.StatusCode == HttpStatusCode.OK)
 			{
@@ -239,7 +239,7 @@ namespace Explorer.Jam.Service
             request.AddQueryParameter("customerCode", _customerCode);
 			request.AddQueryParameter("explorerDataIdentifier", _explorerDataIdentifier);
 
-			var response = (RestResponse<GetJamcRegistrationResponse>)restClient.Execute<GetJamcRegistrationResponse>(request);
+			var response = restClient.Execute<GetJamcRegistrationResponse>(request);
 
 			if (response.StatusCode == HttpStatusCode.OK)
 			{
@@ -268,8 +268,7 @@ namespace Explorer.Jam.Service
 					// stored user name and password.
 					if (_proxyInfo.ProxyServiceUser)
 					{
-						var credential = CredentialCache.DefaultCredentials;
-						client.Proxy.Credentials = credential;
+						client.Proxy.Credentials = CredentialCache.DefaultCredentials;
 					}
 					else
 					{
