@@ -55,7 +55,7 @@ namespace Explorer.Jam.Console
             var proxyInfo = new ProxyInfo();
             var explorerDataIdentifier = string.Empty;
             var customerCode = string.Empty;
-            var jamCversion = string.Empty;
+            var jamcVersion = string.Empty;
             var configItems = string.Empty;
             var jamcTimeout = string.Empty;
             var logsLevel = string.Empty;
@@ -67,7 +67,7 @@ namespace Explorer.Jam.Console
             int? connectorId = null;
 
             // True means invalid parameters; the run stops with exit code 0.
-            if (CheckProgramParameters(args, ref proxyInfo, ref explorerDataIdentifier, ref customerCode, ref jamCversion, ref configItems, ref jamcTimeout, ref logsLevel, ref sendLogs, ref baseMpsApiUri, ref onlyRegistration))
+            if (CheckProgramParameters(args, ref proxyInfo, ref explorerDataIdentifier, ref customerCode, ref jamcVersion, ref configItems, ref jamcTimeout, ref logsLevel, ref sendLogs, ref baseMpsApiUri, ref onlyRegistration))
             {
                 return 0;
             }
@@ -77,7 +77,7 @@ namespace Explorer.Jam.Console
 
             // Runs before both Setup calls, so a timeout from the version option is already in
             // _configuration when the services receive it.
-            CheckVersionParameters(_configuration, jamCversion, ref configItems, ref jamcTimeout, ref logsLevel, ref sendLogs);
+            CheckVersionParameters(_configuration, jamcVersion, ref configItems, ref jamcTimeout, ref logsLevel, ref sendLogs);
 
             // Version text is "<assembly version> - yyyy-MM-dd HH:mm:ss" of the executable's last
             // write time, formatted invariantly so it does not depend on the machine culture.
@@ -155,7 +155,7 @@ namespace Explorer.Jam.Console
 
             // Auto-update on or off, or an upgrade, from the version option's first field; the
             // connector calls need the API key set above. True means the requested call failed.
-            if (CheckNeedToBeUpgraded(connectorState, jamCversion))
+            if (CheckNeedToBeUpgraded(connectorState, jamcVersion))
             {
                 return (int)statusNoError;
             }
@@ -262,7 +262,7 @@ namespace Explorer.Jam.Console
         /// or a proxy user without a password. UseProxy needs both host and port; credentials need
         /// the service-user flag or both user and password.
         /// </summary>
-        private static bool CheckProgramParameters(string[] args, ref ProxyInfo proxyInfo, ref string explorerDataIdentifier, ref string customerCode, ref string jamCversion, ref string configItems, ref string jamcTimeout, ref string logsLevel, ref bool sendLogs, ref string baseMpsApiUri, ref bool onlyRegistration)
+        private static bool CheckProgramParameters(string[] args, ref ProxyInfo proxyInfo, ref string explorerDataIdentifier, ref string customerCode, ref string jamcVersion, ref string configItems, ref string jamcTimeout, ref string logsLevel, ref bool sendLogs, ref string baseMpsApiUri, ref bool onlyRegistration)
         {
             var options = new Options();
             _trace.DebugFormat("Parsing parameters");
@@ -273,7 +273,7 @@ namespace Explorer.Jam.Console
                 // Values are available here
                 explorerDataIdentifier = options.ExplorerDataIdentifier;
                 customerCode = options.CustomerCode;
-                jamCversion = options.JamcVersion;
+                jamcVersion = options.JamcVersion;
                 baseMpsApiUri = options.MpsUrl;
                 proxyInfo.ProxyHost = options.ProxyHost;
                 proxyInfo.ProxyPort = options.ProxyPort;
@@ -527,31 +527,31 @@ namespace Explorer.Jam.Console
         /// timeout "30", logsLevel "DEBUG", sendLogs true. Field 0 is not used here; a value
         /// without ";" or equal to "yes" changes nothing.
         /// </summary>
-        private static void CheckVersionParameters(ILocalConfiguration configuration, string jamCversion, ref string configItems, ref string jamcTimeout, ref string logsLevel, ref bool sendLogs)
+        private static void CheckVersionParameters(ILocalConfiguration configuration, string jamcVersion, ref string configItems, ref string jamcTimeout, ref string logsLevel, ref bool sendLogs)
         {
-            if (!string.IsNullOrEmpty(jamCversion) && jamCversion != "yes")
+            if (!string.IsNullOrEmpty(jamcVersion) && jamcVersion != "yes")
             {
-                if (jamCversion.Trim().Contains(";"))
+                if (jamcVersion.Trim().Contains(";"))
                 {
-                    if (jamCversion.Trim().Split(';').Count() >= 2)
+                    if (jamcVersion.Trim().Split(';').Count() >= 2)
                     {
-                        configItems = jamCversion.Trim().Split(';')[1];
+                        configItems = jamcVersion.Trim().Split(';')[1];
                     }
 
-                    if (jamCversion.Trim().Split(';').Count() >= 3)
+                    if (jamcVersion.Trim().Split(';').Count() >= 3)
                     {
-                        jamcTimeout = jamCversion.Trim().Split(';')[2];
+                        jamcTimeout = jamcVersion.Trim().Split(';')[2];
                         configuration.UpdateJamcApiTimeout(jamcTimeout);
                     }
 
-                    if (jamCversion.Trim().Split(';').Count() >= 4)
+                    if (jamcVersion.Trim().Split(';').Count() >= 4)
                     {
-                        logsLevel = jamCversion.Trim().Split(';')[3];
+                        logsLevel = jamcVersion.Trim().Split(';')[3];
                     }
 
-                    if (jamCversion.Trim().Split(';').Count() >= 5)
+                    if (jamcVersion.Trim().Split(';').Count() >= 5)
                     {
-                        sendLogs = jamCversion.Trim().Split(';')[4] == "1";
+                        sendLogs = jamcVersion.Trim().Split(';')[4] == "1";
                     }
                 }
             }
@@ -561,12 +561,12 @@ namespace Explorer.Jam.Console
         /// Field 0 of the version option selects autoenable, autodisable or a target version; empty
         /// or "none" does nothing. Returns true only when the requested connector call threw.
         /// </summary>
-        private static bool CheckNeedToBeUpgraded(ConnectorState connectorState, string jamCversion)
+        private static bool CheckNeedToBeUpgraded(ConnectorState connectorState, string jamcVersion)
         {
             // we need an indication that an upgrade is needed
-            if (!string.IsNullOrEmpty(jamCversion) && jamCversion != "yes" && jamCversion.Trim().Contains(";"))
+            if (!string.IsNullOrEmpty(jamcVersion) && jamcVersion != "yes" && jamcVersion.Trim().Contains(";"))
             {
-                var version = jamCversion.Trim().Split(';')[0];
+                var version = jamcVersion.Trim().Split(';')[0];
                 if (!string.IsNullOrEmpty(version) && version != "none")
                 {
                     if (version == "autoenable")
