@@ -55,8 +55,7 @@ namespace Explorer.Jam.Console
         [HelpOption]
         public string GetUsage()
         {
-            var help = HelpText.AutoBuild(this, current => HelpText.DefaultParsingErrorsHandler(this, current));
-            return help;
+            return HelpText.AutoBuild(this, current => HelpText.DefaultParsingErrorsHandler(this, current));
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Explorer.Jam.Console
             // value, or 0 when the parameters were rejected.
             var majorCode = Main(new JamcService(), mpsService, args);
 
-            _trace.DebugFormat(string.Format("Program ended with code: {0}", majorCode));
+            _trace.DebugFormat("Program ended with code: {0}", majorCode);
 
             System.Environment.Exit(majorCode);
         }
