@@ -74,14 +74,14 @@ namespace SyriVik.eXplorer.Service
                 info.CurrentDirectory = Environment.CurrentDirectory;
                 info.DotNetVersion = Environment.Version.ToString();
 
-                ulong Capacity = 0;
+                ulong capacity = 0;
                 var searcher = new ManagementObjectSearcher("select Capacity from Win32_PhysicalMemory");
                 foreach (ManagementObject ram in searcher.Get())
                 {
                     // Capacity is in bytes per module. Two 8 GiB sticks give 17179869184.
-                    Capacity += Convert.ToUInt64(ram.Properties["Capacity"].Value);
+                    capacity += Convert.ToUInt64(ram.Properties["Capacity"].Value);
                 }
-                info.PhysicalMemory = Capacity;
+                info.PhysicalMemory = capacity;
 
                 // Only the drive holding the executable is measured. TotalFreeSpace stays 0 if
                 // that drive is not ready or the path is a UNC path.
@@ -128,9 +128,9 @@ namespace SyriVik.eXplorer.Service
                     info.Processes.Add(process.ProcessName);
                 }
 
-                using (ManagementObjectSearcher objvide = new ManagementObjectSearcher("select * from Win32_Processor"))
+                using (ManagementObjectSearcher processorSearcher = new ManagementObjectSearcher("select * from Win32_Processor"))
                 {
-                    foreach (ManagementObject obj in objvide.Get())
+                    foreach (ManagementObject obj in processorSearcher.Get())
                     {
                         info.ProcessorInfos.Add(new ProcessorInfo
                         {

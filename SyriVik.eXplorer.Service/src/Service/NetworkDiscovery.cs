@@ -117,10 +117,10 @@ namespace SyriVik.eXplorer.Service
         {
             var bytes = Encoding.UTF8.GetBytes(doc.OuterXml);
 
-            const string twoDashes = "-----------------------------";
+            const string boundaryPrefix = "-----------------------------";
             string boundary = DateTime.Now.Ticks.ToString("x");
             boundaryHeader = "multipart/form-data; boundary=---------------------------" + boundary;
-            string boundaryPart = twoDashes + boundary + "\r\n";
+            string boundaryPart = boundaryPrefix + boundary + "\r\n";
 
             var dataBytes = new List<byte>();
 
@@ -134,7 +134,7 @@ namespace SyriVik.eXplorer.Service
             dataBytes.AddRange(Encoding.UTF8.GetBytes("\r\n"));
 
             dataBytes.AddRange(
-                Encoding.UTF8.GetBytes(String.Format("{0}{1}--\r\n", twoDashes, boundary)));
+                Encoding.UTF8.GetBytes(String.Format("{0}{1}--\r\n", boundaryPrefix, boundary)));
 
             return dataBytes.ToArray();
         }
