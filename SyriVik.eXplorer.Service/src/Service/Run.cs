@@ -51,7 +51,7 @@ namespace SyriVik.eXplorer.Service
             _fileSystem = fileSystem;
             _zip = zip;
 
-			PollingIntervalInMinutes = 5;
+			PollingIntervalInMinutes = ExplorerSettings.DefaultPollingIntervalInMinutes;
         }
 
         public void RequestAndExecute()
@@ -159,7 +159,7 @@ namespace SyriVik.eXplorer.Service
                     }
 
                     if (state.Status.ToLower() == JamcHelper.ExplorerDataJamStatusEnum.OK.ToString().ToLower())
-                        jamcStatus = 1;
+                        jamcStatus = (int)JamcHelper.ExplorerDataJamStatusEnum.OK;
                     else
                     {
                         JamcHelper.ExplorerDataJamStatusEnum jamcStatusN = JamcHelper.ExplorerDataJamStatusEnum.Unknown;
