@@ -1,6 +1,6 @@
 /*
  * Stand-in for WinSNMP (wsnmp32.dll) and the kernel32 event functions that the SNMP library
- * (005_DorteTia, SNMPBridge.dll) calls: Linux has neither, so Mono maps those DLL names to this
+ * (DorteTia, SNMPBridge.dll) calls: Linux has neither, so Mono maps those DLL names to this
  * library (SNMPBridge.dll.config). It holds only the functions the library calls. It does the real
  * work: sessions, entities, contexts, variable binding lists and PDUs are handles it owns; requests
  * go out as SNMPv1 messages over UDP and answers come back through one receiver thread that calls
