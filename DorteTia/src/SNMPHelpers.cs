@@ -12,13 +12,13 @@ namespace DorteTia {
 
         public static uint NTOHL(uint netlong)
         {
-            uint hostlong = Module1.ntohl(netlong);
+            uint hostlong = WinSnmpNative.ntohl(netlong);
             return hostlong;
         }
 
         public static uint HTONL(uint hostlong)
         {
-            uint netlong = Module1.htonl(hostlong);
+            uint netlong = WinSnmpNative.htonl(hostlong);
             return netlong;
         }
         /// <summary>

@@ -127,7 +127,7 @@ namespace DorteTia
       if (pduError != SNMP_PDU_ERROR_NOERROR)
         s.Append(" ").Append(PduErrorToStr(pduError));
       s.Append(" [");
-      uint count = (hVbl != null) ? Module1.SnmpCountVbl(hVbl) : 0;
+      uint count = (hVbl != null) ? WinSnmpNative.SnmpCountVbl(hVbl) : 0;
       for (uint i = 1; i <= count; i++)
       {
         SNMPObject @object = SNMPObject.FromVbl(hVbl, i);
@@ -162,7 +162,7 @@ namespace DorteTia
 	{
 		uint nMajorVersion, nMinorVersion, nLevel, nTranslateMode, nRetransmitMode;
 
-		if (Module1.SnmpStartup(&nMajorVersion, &nMinorVersion, &nLevel, &nTranslateMode, &nRetransmitMode) != Module1.SNMPAPI_SUCCESS)
+		if (WinSnmpNative.SnmpStartup(&nMajorVersion, &nMinorVersion, &nLevel, &nTranslateMode, &nRetransmitMode) != WinSnmpNative.SNMPAPI_SUCCESS)
 		{
 			SNMPException exc = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Failed to start WinSNMP", null, "", 0, "", "", "");
 			SNMPTracer.GetTracer().Trace(exc.ToString());

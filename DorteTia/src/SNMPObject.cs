@@ -17,15 +17,15 @@ namespace DorteTia
         /// </summary>
         private static readonly uint[] Syntaxes =
         {
-            Module1.SNMP_SYNTAX_INT, Module1.SNMP_SYNTAX_OCTETS, Module1.SNMP_SYNTAX_NULL, Module1.SNMP_SYNTAX_OID,
-            Module1.SNMP_SYNTAX_IPADDR, Module1.SNMP_SYNTAX_CNTR32, Module1.SNMP_SYNTAX_GAUGE32, Module1.SNMP_SYNTAX_TIMETICKS,
-            Module1.SNMP_SYNTAX_OPAQUE, Module1.SNMP_SYNTAX_NSAPADDR, Module1.SNMP_SYNTAX_CNTR64, Module1.SNMP_SYNTAX_UINT32,
+            WinSnmpNative.SNMP_SYNTAX_INT, WinSnmpNative.SNMP_SYNTAX_OCTETS, WinSnmpNative.SNMP_SYNTAX_NULL, WinSnmpNative.SNMP_SYNTAX_OID,
+            WinSnmpNative.SNMP_SYNTAX_IPADDR, WinSnmpNative.SNMP_SYNTAX_CNTR32, WinSnmpNative.SNMP_SYNTAX_GAUGE32, WinSnmpNative.SNMP_SYNTAX_TIMETICKS,
+            WinSnmpNative.SNMP_SYNTAX_OPAQUE, WinSnmpNative.SNMP_SYNTAX_NSAPADDR, WinSnmpNative.SNMP_SYNTAX_CNTR64, WinSnmpNative.SNMP_SYNTAX_UINT32,
         };
 
         public SNMPObject(string oid)
         {
             _oid = oid;
-            _syntax = Module1.SNMP_SYNTAX_NULL;
+            _syntax = WinSnmpNative.SNMP_SYNTAX_NULL;
             _value = "";
         }
 
@@ -39,7 +39,7 @@ namespace DorteTia
         }
 
         /// <summary> Reads a variable binding as WinSNMP returns it. INTERNAL. </summary>
-        internal unsafe SNMPObject(Module1.smiOID* oid, Module1.smiVALUE* value)
+        internal unsafe SNMPObject(WinSnmpNative.smiOID* oid, WinSnmpNative.smiVALUE* value)
         {
             _oid = OidToString(oid);
             _syntax = value->syntax;
@@ -52,15 +52,15 @@ namespace DorteTia
         /// </summary>
         internal static unsafe SNMPObject FromVbl(void* hVbl, uint index)
         {
-            Module1.smiOID oid;
-            Module1.smiVALUE value;
-            if (Module1.SnmpGetVb(hVbl, index, &oid, &value) != Module1.SNMPAPI_SUCCESS)
+            WinSnmpNative.smiOID oid;
+            WinSnmpNative.smiVALUE value;
+            if (WinSnmpNative.SnmpGetVb(hVbl, index, &oid, &value) != WinSnmpNative.SNMPAPI_SUCCESS)
             {
                 return null;
             }
             var @object = new SNMPObject(&oid, &value);
-            Module1.SnmpFreeDescriptor(Module1.SNMP_SYNTAX_OID, &oid);
-            Module1.SnmpFreeDescriptor(value.syntax, &value.value);
+            WinSnmpNative.SnmpFreeDescriptor(WinSnmpNative.SNMP_SYNTAX_OID, &oid);
+            WinSnmpNative.SnmpFreeDescriptor(value.syntax, &value.value);
             return @object;
         }
 
@@ -114,37 +114,37 @@ namespace DorteTia
         /// Builds the WinSNMP value for a set; memory it allocates is added to the list to free
         /// once the value was copied. INTERNAL.
         /// </summary>
-        internal unsafe Module1.smiVALUE ToValue(System.Collections.Generic.List<IntPtr> allocated)
+        internal unsafe WinSnmpNative.smiVALUE ToValue(System.Collections.Generic.List<IntPtr> allocated)
         {
-            var value = new Module1.smiVALUE { syntax = _syntax };
+            var value = new WinSnmpNative.smiVALUE { syntax = _syntax };
             switch (_syntax)
             {
-                case Module1.SNMP_SYNTAX_INT:
+                case WinSnmpNative.SNMP_SYNTAX_INT:
                     value.value.sNumber = int.Parse(_value);
                     break;
-                case Module1.SNMP_SYNTAX_CNTR32:
-                case Module1.SNMP_SYNTAX_GAUGE32:
-                case Module1.SNMP_SYNTAX_TIMETICKS:
-                case Module1.SNMP_SYNTAX_UINT32:
+                case WinSnmpNative.SNMP_SYNTAX_CNTR32:
+                case WinSnmpNative.SNMP_SYNTAX_GAUGE32:
+                case WinSnmpNative.SNMP_SYNTAX_TIMETICKS:
+                case WinSnmpNative.SNMP_SYNTAX_UINT32:
                     value.value.uNumber = uint.Parse(_value);
                     break;
-                case Module1.SNMP_SYNTAX_CNTR64:
+                case WinSnmpNative.SNMP_SYNTAX_CNTR64:
                     var number = ulong.Parse(_value);
                     value.value.hNumber.hipart = (uint)(number >> 32);
                     value.value.hNumber.lopart = (uint)number;
                     break;
-                case Module1.SNMP_SYNTAX_OCTETS:
-                case Module1.SNMP_SYNTAX_OPAQUE:
-                case Module1.SNMP_SYNTAX_NSAPADDR:
-                case Module1.SNMP_SYNTAX_IPADDR:
-                    var bytes = _syntax == Module1.SNMP_SYNTAX_IPADDR ? IPAddress.Parse(_value).GetAddressBytes() : Encoding.UTF8.GetBytes(_value);
+                case WinSnmpNative.SNMP_SYNTAX_OCTETS:
+                case WinSnmpNative.SNMP_SYNTAX_OPAQUE:
+                case WinSnmpNative.SNMP_SYNTAX_NSAPADDR:
+                case WinSnmpNative.SNMP_SYNTAX_IPADDR:
+                    var bytes = _syntax == WinSnmpNative.SNMP_SYNTAX_IPADDR ? IPAddress.Parse(_value).GetAddressBytes() : Encoding.UTF8.GetBytes(_value);
                     var memory = Marshal.AllocHGlobal(Math.Max(bytes.Length, 1));
                     allocated.Add(memory);
                     Marshal.Copy(bytes, 0, memory, bytes.Length);
                     value.value.@string.len = (uint)bytes.Length;
                     value.value.@string.ptr = (byte*)memory;
                     break;
-                case Module1.SNMP_SYNTAX_OID:
+                case WinSnmpNative.SNMP_SYNTAX_OID:
                     value.value.oid = ToOid(_value, allocated);
                     break;
             }
@@ -152,7 +152,7 @@ namespace DorteTia
         }
 
         /// <summary> The WinSNMP form of a dotted OID; its memory is added to the list to free. </summary>
-        internal static unsafe Module1.smiOID ToOid(string oid, System.Collections.Generic.List<IntPtr> allocated)
+        internal static unsafe WinSnmpNative.smiOID ToOid(string oid, System.Collections.Generic.List<IntPtr> allocated)
         {
             var parts = Parse(oid);
             var ids = Marshal.AllocHGlobal(Math.Max(parts.Length, 1) * sizeof(uint));
@@ -161,10 +161,10 @@ namespace DorteTia
             {
                 ((uint*)ids)[i] = parts[i];
             }
-            return new Module1.smiOID { len = (uint)parts.Length, ptr = (uint*)ids };
+            return new WinSnmpNative.smiOID { len = (uint)parts.Length, ptr = (uint*)ids };
         }
 
-        internal static unsafe string OidToString(Module1.smiOID* oid)
+        internal static unsafe string OidToString(WinSnmpNative.smiOID* oid)
         {
             var parts = new string[oid->len];
             for (var i = 0; i < parts.Length; i++)
@@ -178,31 +178,31 @@ namespace DorteTia
         /// Numbers as text, OIDs and IP addresses dotted, octets as text when they are printable and
         /// as hex bytes when not, the exceptions of SNMPv2 as empty text.
         /// </summary>
-        private static unsafe string ValueToString(Module1.smiVALUE* value)
+        private static unsafe string ValueToString(WinSnmpNative.smiVALUE* value)
         {
             switch (value->syntax)
             {
-                case Module1.SNMP_SYNTAX_INT:
+                case WinSnmpNative.SNMP_SYNTAX_INT:
                     return value->value.sNumber.ToString();
-                case Module1.SNMP_SYNTAX_CNTR32:
-                case Module1.SNMP_SYNTAX_GAUGE32:
-                case Module1.SNMP_SYNTAX_TIMETICKS:
-                case Module1.SNMP_SYNTAX_UINT32:
+                case WinSnmpNative.SNMP_SYNTAX_CNTR32:
+                case WinSnmpNative.SNMP_SYNTAX_GAUGE32:
+                case WinSnmpNative.SNMP_SYNTAX_TIMETICKS:
+                case WinSnmpNative.SNMP_SYNTAX_UINT32:
                     return value->value.uNumber.ToString();
-                case Module1.SNMP_SYNTAX_CNTR64:
+                case WinSnmpNative.SNMP_SYNTAX_CNTR64:
                     return (((ulong)value->value.hNumber.hipart << 32) | value->value.hNumber.lopart).ToString();
-                case Module1.SNMP_SYNTAX_OID:
+                case WinSnmpNative.SNMP_SYNTAX_OID:
                     return OidToString(&value->value.oid);
-                case Module1.SNMP_SYNTAX_IPADDR:
-                case Module1.SNMP_SYNTAX_OCTETS:
-                case Module1.SNMP_SYNTAX_OPAQUE:
-                case Module1.SNMP_SYNTAX_NSAPADDR:
+                case WinSnmpNative.SNMP_SYNTAX_IPADDR:
+                case WinSnmpNative.SNMP_SYNTAX_OCTETS:
+                case WinSnmpNative.SNMP_SYNTAX_OPAQUE:
+                case WinSnmpNative.SNMP_SYNTAX_NSAPADDR:
                     var bytes = new byte[value->value.@string.len];
                     if (bytes.Length > 0)
                     {
                         Marshal.Copy((IntPtr)value->value.@string.ptr, bytes, 0, bytes.Length);
                     }
-                    if (value->syntax == Module1.SNMP_SYNTAX_IPADDR && bytes.Length == 4)
+                    if (value->syntax == WinSnmpNative.SNMP_SYNTAX_IPADDR && bytes.Length == 4)
                     {
                         return new IPAddress(bytes).ToString();
                     }
@@ -218,21 +218,21 @@ namespace DorteTia
         {
             switch (syntax)
             {
-                case Module1.SNMP_SYNTAX_INT: return "INTEGER";
-                case Module1.SNMP_SYNTAX_OCTETS: return "OCTETS";
-                case Module1.SNMP_SYNTAX_NULL: return "NULL";
-                case Module1.SNMP_SYNTAX_OID: return "OID";
-                case Module1.SNMP_SYNTAX_IPADDR: return "IPADDR";
-                case Module1.SNMP_SYNTAX_CNTR32: return "COUNTER32";
-                case Module1.SNMP_SYNTAX_GAUGE32: return "GAUGE32";
-                case Module1.SNMP_SYNTAX_TIMETICKS: return "TIMETICKS";
-                case Module1.SNMP_SYNTAX_OPAQUE: return "OPAQUE";
-                case Module1.SNMP_SYNTAX_NSAPADDR: return "NSAPADDR";
-                case Module1.SNMP_SYNTAX_CNTR64: return "COUNTER64";
-                case Module1.SNMP_SYNTAX_UINT32: return "UINT32";
-                case Module1.SNMP_SYNTAX_NOSUCHOBJECT: return "NOSUCHOBJECT";
-                case Module1.SNMP_SYNTAX_NOSUCHINSTANCE: return "NOSUCHINSTANCE";
-                case Module1.SNMP_SYNTAX_ENDOFMIBVIEW: return "ENDOFMIBVIEW";
+                case WinSnmpNative.SNMP_SYNTAX_INT: return "INTEGER";
+                case WinSnmpNative.SNMP_SYNTAX_OCTETS: return "OCTETS";
+                case WinSnmpNative.SNMP_SYNTAX_NULL: return "NULL";
+                case WinSnmpNative.SNMP_SYNTAX_OID: return "OID";
+                case WinSnmpNative.SNMP_SYNTAX_IPADDR: return "IPADDR";
+                case WinSnmpNative.SNMP_SYNTAX_CNTR32: return "COUNTER32";
+                case WinSnmpNative.SNMP_SYNTAX_GAUGE32: return "GAUGE32";
+                case WinSnmpNative.SNMP_SYNTAX_TIMETICKS: return "TIMETICKS";
+                case WinSnmpNative.SNMP_SYNTAX_OPAQUE: return "OPAQUE";
+                case WinSnmpNative.SNMP_SYNTAX_NSAPADDR: return "NSAPADDR";
+                case WinSnmpNative.SNMP_SYNTAX_CNTR64: return "COUNTER64";
+                case WinSnmpNative.SNMP_SYNTAX_UINT32: return "UINT32";
+                case WinSnmpNative.SNMP_SYNTAX_NOSUCHOBJECT: return "NOSUCHOBJECT";
+                case WinSnmpNative.SNMP_SYNTAX_NOSUCHINSTANCE: return "NOSUCHINSTANCE";
+                case WinSnmpNative.SNMP_SYNTAX_ENDOFMIBVIEW: return "ENDOFMIBVIEW";
                 default: return "?";
             }
         }

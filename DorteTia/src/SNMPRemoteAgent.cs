@@ -20,7 +20,7 @@ namespace DorteTia
         public unsafe SNMPRemoteAgent(string name, string community, uint port, SNMPSession session)
         {
             SNMPException exc = null;
-            Module1.smiOCTETS octets;
+            WinSnmpNative.smiOCTETS octets;
 
             _requests = new Dictionary<int, SNMPRequest>();
             _name = name;
@@ -29,15 +29,15 @@ namespace DorteTia
             _mySession = (session == null);
             _session = _mySession ? new SNMPSession() : session;
 
-            _hEntity = Module1.SnmpStrToEntity(_session._hSession, name);
+            _hEntity = WinSnmpNative.SnmpStrToEntity(_session._hSession, name);
             if (_hEntity != null && 0 != port) {
-                Module1.SnmpSetPort(_hEntity, port);
+                WinSnmpNative.SnmpSetPort(_hEntity, port);
             }
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes(community);
             fixed (byte* text = bytes) {
                 octets.len = (uint)bytes.Length;
                 octets.ptr = text;
-                _hContext = Module1.SnmpStrToContext(_session._hSession, &octets);
+                _hContext = WinSnmpNative.SnmpStrToContext(_session._hSession, &octets);
             }
             if (_hEntity == null || _hContext == null) {
                 exc = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Cannot reach " + GetDisplayInformation(), null, "", 0, "", "", "");
@@ -116,7 +116,7 @@ namespace DorteTia
             request = Get(id);
             if (request != null) {
                 if (this._session != null) {
-                    Module1.SnmpCancelMsg(this._session._hSession, id);
+                    WinSnmpNative.SnmpCancelMsg(this._session._hSession, id);
                 }
                 RemoveFromRequestMap(id);
             }
@@ -133,8 +133,8 @@ namespace DorteTia
 
             if (_isInitialized) {
                 _session.UnregisterRemoteAgent(this);
-                Module1.SnmpFreeContext(_hContext);
-                Module1.SnmpFreeEntity(_hEntity);
+                WinSnmpNative.SnmpFreeContext(_hContext);
+                WinSnmpNative.SnmpFreeEntity(_hEntity);
                 _isInitialized = false;
             }
             if ((_mySession) && (_session != null)) {

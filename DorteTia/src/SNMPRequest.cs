@@ -37,7 +37,7 @@ namespace DorteTia
                 try {
                     if (_hPdu != System.IntPtr.Zero) {
                         void* hPdu = (void*)_hPdu;
-                        Module1.SnmpFreePdu(hPdu);
+                        WinSnmpNative.SnmpFreePdu(hPdu);
                         _hPdu = System.IntPtr.Zero;
                     }
                 }
@@ -51,7 +51,7 @@ namespace DorteTia
         {
             if (_hVbl != System.IntPtr.Zero) {
                 void* hVbl = (void*)_hVbl;
-                Module1.SnmpFreeVbl(hVbl);
+                WinSnmpNative.SnmpFreeVbl(hVbl);
                 _hVbl = System.IntPtr.Zero;
             }
         }
@@ -60,7 +60,7 @@ namespace DorteTia
         {
             if (_hWait != System.IntPtr.Zero) {
                 void* hWait = (void*)_hWait;
-                Module1.CloseHandle(hWait);
+                WinSnmpNative.CloseHandle(hWait);
                 _hWait = System.IntPtr.Zero;
             }
         }
@@ -78,7 +78,7 @@ namespace DorteTia
             _requestId = 0;
 
             // Manual-reset, initially unsignalled event; Wait resets it after it fires.
-            void* hEvent = (void*)Module1.CreateEventW(null, 1, 0, null);
+            void* hEvent = (void*)WinSnmpNative.CreateEventW(null, 1, 0, null);
 
             _hWait = (System.IntPtr)hEvent;
             // Without an event no wait is possible, so construction fails with error 5 after
@@ -133,7 +133,7 @@ namespace DorteTia
                 }
                 // Signalling the event wakes the thread blocked in Wait.
                 void* hWait = (void*)_hWait;
-                Module1.SetEvent(hWait);
+                WinSnmpNative.SetEvent(hWait);
             }
         }
 
@@ -216,27 +216,27 @@ namespace DorteTia
             }
             void* hSession = _remoteAgent.GetSession()._hSession;
             try {
-                void* hVbl = Module1.SnmpCreateVbl(hSession, null, null);
+                void* hVbl = WinSnmpNative.SnmpCreateVbl(hSession, null, null);
                 foreach (SNMPObject @object in _requests) {
-                    Module1.smiOID oid = SNMPObject.ToOid(@object.OID, allocated);
-                    Module1.smiVALUE value = (_pduType == 163) ? @object.ToValue(allocated) : new Module1.smiVALUE { syntax = Module1.SNMP_SYNTAX_NULL };
-                    Module1.SnmpSetVb(hVbl, 0, &oid, &value);
+                    WinSnmpNative.smiOID oid = SNMPObject.ToOid(@object.OID, allocated);
+                    WinSnmpNative.smiVALUE value = (_pduType == 163) ? @object.ToValue(allocated) : new WinSnmpNative.smiVALUE { syntax = WinSnmpNative.SNMP_SYNTAX_NULL };
+                    WinSnmpNative.SnmpSetVb(hVbl, 0, &oid, &value);
                 }
-                void* hPdu = Module1.SnmpCreatePdu(hSession, _pduType, 0, 0, 0, hVbl);
-                Module1.SnmpGetPduData(hPdu, null, &requestId, null, null, null);
+                void* hPdu = WinSnmpNative.SnmpCreatePdu(hSession, _pduType, 0, 0, 0, hVbl);
+                WinSnmpNative.SnmpGetPduData(hPdu, null, &requestId, null, null, null);
                 _hVbl = (nint)hVbl;
                 _hPdu = (nint)hPdu;
                 _requestId = requestId;
                 _error = 0;
                 _state = RequestState.PENDING;
                 _results.Clear();
-                Module1.ResetEvent((void*)_hWait);
+                WinSnmpNative.ResetEvent((void*)_hWait);
                 // Registered before sending, as the answer may come back at once.
                 _remoteAgent.AddToRequestMap(requestId, this);
                 if (SNMPTracer.GetTracer().IsEnabled()) {
                     SNMPTracer.GetTracer().Trace("tx > " + SNMPManager.PduToStr(_remoteAgent._hEntity, null, _remoteAgent._hContext, _pduType, requestId, 0, hVbl));
                 }
-                if (Module1.SnmpSendMsg(hSession, null, _remoteAgent._hEntity, _remoteAgent._hContext, hPdu) != Module1.SNMPAPI_SUCCESS) {
+                if (WinSnmpNative.SnmpSendMsg(hSession, null, _remoteAgent._hEntity, _remoteAgent._hContext, hPdu) != WinSnmpNative.SNMPAPI_SUCCESS) {
                     _remoteAgent.RemoveFromRequestMap(requestId);
                     _state = RequestState.ERROR;
                     _error = SNMPException.Error.GENERIC_ERROR;
@@ -280,7 +280,7 @@ namespace DorteTia
                 _error = 0;
                 _state = 6;
                 void* hWait = (void*)_hWait;
-                Module1.SetEvent(hWait);
+                WinSnmpNative.SetEvent(hWait);
             }
         }
 
@@ -296,9 +296,9 @@ namespace DorteTia
             string timeoutText;
             uint r;
 
-            r = Module1.WaitForSingleObject((void*)_hWait, timeout);
+            r = WinSnmpNative.WaitForSingleObject((void*)_hWait, timeout);
             void* hWait = (void*)_hWait;
-            Module1.ResetEvent(hWait);
+            WinSnmpNative.ResetEvent(hWait);
 
             _remoteAgent.Cancel(_requestId);
             FreeHPdu();

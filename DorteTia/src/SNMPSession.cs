@@ -35,7 +35,7 @@ namespace DorteTia
 		{
 			SNMPManager manager = SNMPManager.GetManager();
 			_callbackDelegate = new snmpCallBackFunctionDelegate(OnMessage);
-			_hSession = Module1.SnmpCreateSession(null, 0, _callbackDelegate, null);
+			_hSession = WinSnmpNative.SnmpCreateSession(null, 0, _callbackDelegate, null);
 			if (_hSession == null)
 			{
 				SNMPException exc = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Failed to create session", null, "", 0, "", "", "");
@@ -59,11 +59,11 @@ namespace DorteTia
 			void* hSrcEntity = null, hDstEntity = null, hContext = null, hPdu = null, hVbl = null;
 			int pduType, requestId, error, errorIndex;
 
-			if (Module1.SnmpRecvMsg((void*)hSession, &hSrcEntity, &hDstEntity, &hContext, &hPdu) != Module1.SNMPAPI_SUCCESS)
-				return Module1.SNMPAPI_SUCCESS;
+			if (WinSnmpNative.SnmpRecvMsg((void*)hSession, &hSrcEntity, &hDstEntity, &hContext, &hPdu) != WinSnmpNative.SNMPAPI_SUCCESS)
+				return WinSnmpNative.SNMPAPI_SUCCESS;
 			try
 			{
-				Module1.SnmpGetPduData(hPdu, &pduType, &requestId, &error, &errorIndex, &hVbl);
+				WinSnmpNative.SnmpGetPduData(hPdu, &pduType, &requestId, &error, &errorIndex, &hVbl);
 				if (SNMPTracer.GetTracer().IsEnabled())
 					SNMPTracer.GetTracer().Trace("rx < " + SNMPManager.PduToStr(hDstEntity, hSrcEntity, hContext, pduType, requestId, error, hVbl));
 
@@ -76,7 +76,7 @@ namespace DorteTia
 				}
 				if (request != null)
 				{
-					uint count = (error == 0) ? Module1.SnmpCountVbl(hVbl) : 0;
+					uint count = (error == 0) ? WinSnmpNative.SnmpCountVbl(hVbl) : 0;
 					for (uint i = 1; i <= count; i++)
 					{
 						SNMPObject @object = SNMPObject.FromVbl(hVbl, i);
@@ -88,13 +88,13 @@ namespace DorteTia
 			}
 			finally
 			{
-				Module1.SnmpFreeVbl(hVbl);
-				Module1.SnmpFreePdu(hPdu);
-				Module1.SnmpFreeContext(hContext);
-				Module1.SnmpFreeEntity(hDstEntity);
-				Module1.SnmpFreeEntity(hSrcEntity);
+				WinSnmpNative.SnmpFreeVbl(hVbl);
+				WinSnmpNative.SnmpFreePdu(hPdu);
+				WinSnmpNative.SnmpFreeContext(hContext);
+				WinSnmpNative.SnmpFreeEntity(hDstEntity);
+				WinSnmpNative.SnmpFreeEntity(hSrcEntity);
 			}
-			return Module1.SNMPAPI_SUCCESS;
+			return WinSnmpNative.SNMPAPI_SUCCESS;
 		}
 
 		/// <summary>

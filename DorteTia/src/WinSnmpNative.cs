@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace DorteTia
 {
 	/// <summary> Native WinSNMP entry points used by the library. INTERNAL. </summary>
-	internal static class WinSnmpNative
+	internal static partial class WinSnmpNative
 	{
 		/// <summary>
 		/// Every call here returns the raw native status as a uint; callers in the library discard

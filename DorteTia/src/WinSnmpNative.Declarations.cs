@@ -3,9 +3,9 @@ using System.Runtime.InteropServices;
 
 namespace DorteTia
 {
-	/// <summary> Native WinSNMP, kernel32 and ws2_32 entry points and the WinSNMP data structures
-	/// the library uses. INTERNAL. </summary>
-	internal static unsafe class Module1
+	/// <summary> The WinSNMP constants and data structures, and the WinSNMP, kernel32 and ws2_32
+	/// entry points the library calls besides closing and cleaning up. INTERNAL. </summary>
+	internal static unsafe partial class WinSnmpNative
 	{
 		internal const uint SNMPAPI_SUCCESS = 1;
 
