@@ -142,7 +142,7 @@ namespace DorteTia {
                             value = "Problem reading next oid\r\n" + req2.GetErrorAsString();
                             hasError = true;
                         }
-                        else if (req2.GetError() == 2) { // noSuchName => stop walk
+                        else if (req2.GetError() == SNMPManager.SNMP_PDU_ERROR_NOSUCHNAME) { // noSuchName => stop walk
                             hasError = true;
                         }
                         else {

@@ -12,10 +12,10 @@ namespace DorteTia
     /// <summary>
     /// PDU tag values; PduTypeToStr maps any other value to "?".
     /// </summary>
-    private const int SNMP_PDU_GET = 0xA0;
-    private const int SNMP_PDU_GETNEXT = 0xA1;
+    internal const int SNMP_PDU_GET = 0xA0;
+    internal const int SNMP_PDU_GETNEXT = 0xA1;
     private const int SNMP_PDU_RESPONSE = 0xA2;
-    private const int SNMP_PDU_SET = 0xA3;
+    internal const int SNMP_PDU_SET = 0xA3;
     private const int SNMP_PDU_V1TRAP = 0xA4;
     private const int SNMP_PDU_GETBULK = 0xA5;
     private const int SNMP_PDU_INFORM = 0xA6;
@@ -27,7 +27,7 @@ namespace DorteTia
     /// </summary>
     private const int SNMP_PDU_ERROR_NOERROR = 0;
     private const int SNMP_PDU_ERROR_TOOBIG = 1;
-    private const int SNMP_PDU_ERROR_NOSUCHNAME = 2;
+    internal const int SNMP_PDU_ERROR_NOSUCHNAME = 2;
     private const int SNMP_PDU_ERROR_BADVALUE = 3;
     private const int SNMP_PDU_ERROR_READONLY = 4;
     private const int SNMP_PDU_ERROR_GENERR = 5;

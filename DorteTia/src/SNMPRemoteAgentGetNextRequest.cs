@@ -9,10 +9,10 @@ namespace DorteTia
     public class SNMPRemoteAgentGetNextRequest : SNMPRequest
     {
         /// <summary>
-        /// 161 is the GetNextRequest PDU type used by walks.
+        /// Its objects go out in a GetNextRequest PDU, as walks send them.
         /// </summary>
         public SNMPRemoteAgentGetNextRequest(List<SNMPObject> objects, SNMPRemoteAgent remoteAgent) :
-            base(161, objects, remoteAgent)
+            base(SNMPManager.SNMP_PDU_GETNEXT, objects, remoteAgent)
         {
         }
 

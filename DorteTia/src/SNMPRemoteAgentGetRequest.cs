@@ -9,10 +9,10 @@ namespace DorteTia
     public class SNMPRemoteAgentGetRequest : SNMPRequest
     {
         /// <summary>
-        /// 160 is the GetRequest PDU type passed to the base.
+        /// Its objects go out in a GetRequest PDU.
         /// </summary>
         public SNMPRemoteAgentGetRequest(List<SNMPObject> objects, SNMPRemoteAgent remoteAgent) :
-            base(160, objects, remoteAgent)
+            base(SNMPManager.SNMP_PDU_GET, objects, remoteAgent)
         {
         }
 

@@ -9,10 +9,10 @@ namespace DorteTia
     public class SNMPRemoteAgentSetRequest : SNMPRequest
     {
         /// <summary>
-        /// 163 is the SetRequest PDU type.
+        /// Its objects go out with their values in a SetRequest PDU.
         /// </summary>
         public SNMPRemoteAgentSetRequest(List<SNMPObject> objects, SNMPRemoteAgent remoteAgent) :
-            base(163, objects, remoteAgent)
+            base(SNMPManager.SNMP_PDU_SET, objects, remoteAgent)
         {
         }
 

@@ -17,7 +17,7 @@ namespace DorteTia
     public class SNMPRequest : IDisposable
     {
         /// <summary>
-        /// The values of _state that SNMPRequests sets.
+        /// The values of _state that have names; 0 is none, 4 succeeded and 6 cancelled.
         /// </summary>
         public static class RequestState
         {
@@ -74,17 +74,17 @@ namespace DorteTia
             _requests = new List<SNMPObject>();
             _pduType = pduType;
             _state = 0;
-            _error = 0;
+            _error = SNMPException.Error.NO_ERROR;
             _requestId = 0;
 
             // Manual-reset, initially unsignalled event; Wait resets it after it fires.
             void* hEvent = (void*)WinSnmpNative.CreateEventW(null, 1, 0, null);
 
             _hWait = (System.IntPtr)hEvent;
-            // Without an event no wait is possible, so construction fails with error 5 after
+            // Without an event no wait is possible, so construction fails with a generic error after
             // tracing and logging.
             if (_hWait == System.IntPtr.Zero) {
-                _error = 5;
+                _error = SNMPException.Error.GENERIC_ERROR;
                 exc = new SNMPErrorException(_error, 0, "Failed to create event", null, "SNMPRequest.cpp", 21, "Oct  5 2022", "09:53:59", "0.5");
                 SNMPTracer.GetTracer().Trace(exc.ToString());
                 EventLog.WriteEntry("SNMPAGENT:Core", exc.ToString(), EventLogEntryType.Error);
@@ -120,8 +120,8 @@ namespace DorteTia
                 FreeHPdu();
                 FreeHVbl();
                 _error = error;
-                if (_error != 0) {
-                    _state = 5;
+                if (_error != SNMPException.Error.NO_ERROR) {
+                    _state = RequestState.ERROR;
                     if ((traceIt) && (SNMPTracer.GetTracer().IsEnabled())) {
                         s = new System.Text.StringBuilder();
                         s.Append("rx < error(").Append(_requestId).Append(", ").Append(")");
@@ -219,7 +219,7 @@ namespace DorteTia
                 void* hVbl = WinSnmpNative.SnmpCreateVbl(hSession, null, null);
                 foreach (SNMPObject @object in _requests) {
                     WinSnmpNative.smiOID oid = SNMPObject.ToOid(@object.OID, allocated);
-                    WinSnmpNative.smiVALUE value = (_pduType == 163) ? @object.ToValue(allocated) : new WinSnmpNative.smiVALUE { syntax = WinSnmpNative.SNMP_SYNTAX_NULL };
+                    WinSnmpNative.smiVALUE value = (_pduType == SNMPManager.SNMP_PDU_SET) ? @object.ToValue(allocated) : new WinSnmpNative.smiVALUE { syntax = WinSnmpNative.SNMP_SYNTAX_NULL };
                     WinSnmpNative.SnmpSetVb(hVbl, 0, &oid, &value);
                 }
                 void* hPdu = WinSnmpNative.SnmpCreatePdu(hSession, _pduType, 0, 0, 0, hVbl);
@@ -227,7 +227,7 @@ namespace DorteTia
                 _hVbl = (nint)hVbl;
                 _hPdu = (nint)hPdu;
                 _requestId = requestId;
-                _error = 0;
+                _error = SNMPException.Error.NO_ERROR;
                 _state = RequestState.PENDING;
                 _results.Clear();
                 WinSnmpNative.ResetEvent((void*)_hWait);
@@ -277,7 +277,7 @@ namespace DorteTia
                 _requestId = 0;
                 FreeHPdu();
                 FreeHVbl();
-                _error = 0;
+                _error = SNMPException.Error.NO_ERROR;
                 _state = 6;
                 void* hWait = (void*)_hWait;
                 WinSnmpNative.SetEvent(hWait);
@@ -304,11 +304,10 @@ namespace DorteTia
             FreeHPdu();
             FreeHVbl();
             FreeHWait();
-            // uint.MaxValue is WAIT_FAILED; the request is marked as error 5 and the exception is
-            // thrown.
-            if (r == uint.MaxValue) {
-                _state = 5;
-                _error = 5;
+            // A failed wait marks the request as a generic error and throws.
+            if (r == SNMPRequests.WAIT_FAILED) {
+                _state = RequestState.ERROR;
+                _error = SNMPException.Error.GENERIC_ERROR;
                 _requestId = 0;
                 exc = new SNMPErrorException(_error, 0, "Wait failed", null, "SNMPRequest.cpp", 262, "Oct  5 2022", "09:53:59", "0.5");
                 SNMPTracer.GetTracer().Trace(exc.ToString());
@@ -318,9 +317,9 @@ namespace DorteTia
             }
             // 0x102 is WAIT_TIMEOUT; a request still ongoing after the wait is also counted as
             // timed out.
-            if ((r == 0x102L) || (_state == 1)) {
-                _state = 3;
-                _error = 0;
+            if ((r == 0x102L) || (_state == RequestState.PENDING)) {
+                _state = RequestState.TIMEOUT;
+                _error = SNMPException.Error.NO_ERROR;
                 if (SNMPTracer.GetTracer().IsEnabled()) {
                     s = new System.Text.StringBuilder();
                     requestIdText = this._requestId.ToString();
@@ -334,7 +333,7 @@ namespace DorteTia
 
         public void Wait()
         {
-            Wait(0xFFFFFFFF);
+            Wait(SNMPRequests.INFINITE);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -345,7 +344,7 @@ namespace DorteTia
 
             // Any state other than 1 (ongoing) counts as terminated, including state 0 before it
             // was sent.
-            i = (_state != 1) ? 1 : 0;
+            i = (_state != RequestState.PENDING) ? 1 : 0;
             rv = i != 0;
             return rv;
         }
@@ -356,7 +355,7 @@ namespace DorteTia
             int i;
             bool rv = true;
 
-            i = (_state == 3) ? 1 : 0;
+            i = (_state == RequestState.TIMEOUT) ? 1 : 0;
             rv = i != 0;
             return rv;
         }
@@ -420,16 +419,16 @@ namespace DorteTia
             case 0:
                 s.Append("NONE");
                 break;
-            case 1:
+            case RequestState.PENDING:
                 s.Append("ONGOING");
                 break;
-            case 3:
+            case RequestState.TIMEOUT:
                 s.Append("TIMEDOUT");
                 break;
             case 4:
                 s.Append("SUCCEEDED");
                 break;
-            case 5:
+            case RequestState.ERROR:
                 s.Append("ERROR");
                 break;
             case 6:

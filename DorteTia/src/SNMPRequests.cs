@@ -8,8 +8,8 @@ namespace DorteTia
     public class SNMPRequests : IDisposable
     {
         private const int MAXIMUM_WAIT_OBJECTS = 64;
-        private const uint INFINITE = 0xFFFFFFFF;
-        private const uint WAIT_FAILED = 0xFFFFFFFF;
+        internal const uint INFINITE = 0xFFFFFFFF;
+        internal const uint WAIT_FAILED = 0xFFFFFFFF;
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern uint WaitForMultipleObjects(uint nCount, IntPtr[] lpHandles, bool bWaitAll, uint dwMilliseconds);
