@@ -23,10 +23,7 @@ namespace DorteTia
 
         public override string ToString()
         {
-            System.Text.StringBuilder s = null;
-            string rv = null;
-
-            s = new System.Text.StringBuilder();
+            System.Text.StringBuilder s = new System.Text.StringBuilder();
             if (1 == _level) {
                 s.Append("warning SNMP");
             }
@@ -35,8 +32,7 @@ namespace DorteTia
             }
             // Produces e.g. "error SNMP5: Wait failed." with the base text following the code.
             s.Append(_number).Append(": ").Append(base.ToString());
-            rv = s.ToString();
-            return rv;
+            return s.ToString();
         }
 
         protected virtual void Dispose(bool disposing)

@@ -45,16 +45,12 @@ namespace DorteTia {
         /// </summary>
         public virtual string ToString()
         {
-            System.Text.StringBuilder s = null;
-            string rv = null;
-
-            s = new System.Text.StringBuilder();
-            s.Append(_message).AppendFormat(".", new object[0]);
+            System.Text.StringBuilder s = new System.Text.StringBuilder();
+            s.Append(_message).Append(".");
             if (!string.IsNullOrEmpty(_source)) {
                 s.Append(" [").Append(_source).Append("]");
             }
-            rv = s.ToString();
-            return rv;
+            return s.ToString();
         }
 
         /// <summary>
@@ -62,17 +58,13 @@ namespace DorteTia {
         /// </summary>
         public string ToStringStack()
         {
-            System.Text.StringBuilder s = null;
-            string rv = null;
-
-            s = new System.Text.StringBuilder();
+            System.Text.StringBuilder s = new System.Text.StringBuilder();
             s.Append(this.ToString());
             if (_previous != null) {
                 s.Append("\n    ");
                 s.Append(_previous.ToStringStack());
             }
-            rv = s.ToString();
-            return rv;
+            return s.ToString();
         }
 
         /// <summary>

@@ -12,14 +12,12 @@ namespace DorteTia {
 
         public static uint NTOHL(uint netlong)
         {
-            uint hostlong = WinSnmpNative.ntohl(netlong);
-            return hostlong;
+            return WinSnmpNative.ntohl(netlong);
         }
 
         public static uint HTONL(uint hostlong)
         {
-            uint netlong = WinSnmpNative.htonl(hostlong);
-            return netlong;
+            return WinSnmpNative.htonl(hostlong);
         }
         /// <summary>
         /// Sends one GET for all OIDs and returns whatever results arrived within tmo milliseconds;

@@ -189,12 +189,11 @@ namespace DorteTia
 	/// classes for shared resource management. </summary>
 	public static SNMPManager GetManager()
 	{
-		SNMPManager manager = _snmpManager;
 		// Unlocked check: two threads arriving together can both call Startup.
 		if (!_isInitialized)
-        	manager.Startup();
+        	_snmpManager.Startup();
 
-		return manager;
+		return _snmpManager;
 	}
 
 	/// <summary> Remove a session from the list of active sessions. INTERNAL. </summary>

@@ -51,26 +51,17 @@ namespace DorteTia
 
         internal unsafe void* GetCommunityHandle()
         {
-            void* h = null;
-
-            h = _hEntity;
-            return h;
+            return _hEntity;
         }
 
         internal unsafe void* GetContextHandle()
         {
-            void* h = null;
-
-            h = _hContext;
-            return h;
+            return _hContext;
         }
 
         internal SNMPSession GetSession()
         {
-            SNMPSession session = null;
-
-            session = _session;
-            return session;
+            return _session;
         }
 
         /// <summary>
@@ -111,9 +102,7 @@ namespace DorteTia
         /// </summary>
         internal unsafe void Cancel(int id)
         {
-            SNMPRequest request = null;
-
-            request = Get(id);
+            SNMPRequest request = Get(id);
             if (request != null) {
                 if (this._session != null) {
                     WinSnmpNative.SnmpCancelMsg(this._session._hSession, id);
@@ -128,9 +117,6 @@ namespace DorteTia
         /// </summary>
         unsafe void OnDispose()
         {
-            IDisposable disposable;
-            System.Collections.Generic.KeyValuePair<int, SNMPRequest> entry;
-
             if (_isInitialized) {
                 _session.UnregisterRemoteAgent(this);
                 WinSnmpNative.SnmpFreeContext(_hContext);
@@ -138,19 +124,14 @@ namespace DorteTia
                 _isInitialized = false;
             }
             if ((_mySession) && (_session != null)) {
-                disposable = (System.IDisposable) _session;
-                if (disposable != null) {
-                    disposable.Dispose();
-                }
+                _session.Dispose();
                 _session = null;
             }
             // Monitor is reentrant, so Cancel's Get can take the same lock while this loop holds
             // it; the loop runs over a copy, as Cancel removes each id from the map.
             Monitor.Enter(_requests);
             try {
-                Dictionary<int, SNMPRequest>.Enumerator e = new Dictionary<int, SNMPRequest>(_requests).GetEnumerator();
-                while (e.MoveNext()) {
-                    entry = e.Current;
+                foreach (KeyValuePair<int, SNMPRequest> entry in new Dictionary<int, SNMPRequest>(_requests)) {
                     Cancel(entry.Key);
                 }
             }
@@ -161,37 +142,25 @@ namespace DorteTia
 
         public string Name()
         {
-            string rv = null;
-
-            rv = _name;
-            return rv;
+            return _name;
         }
 
         public string Community()
         {
-            string rv = null;
-
-            rv = _community;
-            return rv;
+            return _community;
         }
 
         public string GetDisplayInformation()
         {
-            uint port;
-            System.Text.StringBuilder s = null;
-            string rv = null;
-
-            s = new System.Text.StringBuilder();
+            System.Text.StringBuilder s = new System.Text.StringBuilder();
             // Port 0 is left out of the display text.
             if (0 != this._port) {
-                port = this._port;
-                s.Append("Remote Agent ").Append(_name).Append(":").Append(port.ToString()).Append(" ").Append(_community);
+                s.Append("Remote Agent ").Append(_name).Append(":").Append(_port.ToString()).Append(" ").Append(_community);
             }
             else {
                 s.Append("Remote Agent ").Append(_name).Append(" ").Append(_community);
             }
-            rv = s.ToString();
-            return rv;
+            return s.ToString();
         }
 
         protected virtual void Dispose(bool disposing)

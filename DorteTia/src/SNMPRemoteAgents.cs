@@ -21,20 +21,17 @@ namespace DorteTia
         }
         public void Add(String name, String community, uint port, SNMPSession session)
         {
-            SNMPRemoteAgent remoteAgent = new SNMPRemoteAgent(name, community, port, session);
-            _agents.Add(remoteAgent);
+            _agents.Add(new SNMPRemoteAgent(name, community, port, session));
         }
         
         public int Count()
         {
-            int retVal =_agents.Count;
-            return retVal;
+            return _agents.Count;
         }
 
         public SNMPRemoteAgent Get(int i)
         {
-            SNMPRemoteAgent retVal = (SNMPRemoteAgent)_agents[i];
-            return retVal;
+            return _agents[i];
         }
 
         /// <summary>
@@ -55,8 +52,7 @@ namespace DorteTia
 
         public String GetDisplayInformation()
         {
-            StringBuilder sb = null;
-            sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.Append("Remote Agents: [");
             bool first = true;
             String separator;
@@ -71,8 +67,7 @@ namespace DorteTia
                 first = false;
                 sb.Append(separator).Append(remoteAgent.GetDisplayInformation());
             }
-            String retVal=sb.Append("]").ToString();
-            return retVal;
+            return sb.Append("]").ToString();
         }
 
         protected virtual void Dispose(bool disposing)

@@ -36,8 +36,7 @@ namespace DorteTia
                 Monitor.Enter(this.GetType());
                 try {
                     if (_hPdu != System.IntPtr.Zero) {
-                        void* hPdu = (void*)_hPdu;
-                        WinSnmpNative.SnmpFreePdu(hPdu);
+                        WinSnmpNative.SnmpFreePdu((void*)_hPdu);
                         _hPdu = System.IntPtr.Zero;
                     }
                 }
@@ -50,8 +49,7 @@ namespace DorteTia
         internal unsafe void FreeHVbl()
         {
             if (_hVbl != System.IntPtr.Zero) {
-                void* hVbl = (void*)_hVbl;
-                WinSnmpNative.SnmpFreeVbl(hVbl);
+                WinSnmpNative.SnmpFreeVbl((void*)_hVbl);
                 _hVbl = System.IntPtr.Zero;
             }
         }
@@ -59,8 +57,7 @@ namespace DorteTia
         internal unsafe void FreeHWait()
         {
             if (_hWait != System.IntPtr.Zero) {
-                void* hWait = (void*)_hWait;
-                WinSnmpNative.CloseHandle(hWait);
+                WinSnmpNative.CloseHandle((void*)_hWait);
                 _hWait = System.IntPtr.Zero;
             }
         }
@@ -78,9 +75,7 @@ namespace DorteTia
             _requestId = 0;
 
             // Manual-reset, initially unsignalled event; Wait resets it after it fires.
-            void* hEvent = (void*)WinSnmpNative.CreateEventW(null, 1, 0, null);
-
-            _hWait = (System.IntPtr)hEvent;
+            _hWait = (System.IntPtr)WinSnmpNative.CreateEventW(null, 1, 0, null);
             // Without an event no wait is possible, so construction fails with a generic error after
             // tracing and logging.
             if (_hWait == System.IntPtr.Zero) {
@@ -114,9 +109,7 @@ namespace DorteTia
         {
             StringBuilder s = null;
 
-            if (IsTerminated()) {
-            }
-            else {
+            if (!IsTerminated()) {
                 FreeHPdu();
                 FreeHVbl();
                 _error = error;
@@ -132,8 +125,7 @@ namespace DorteTia
                     _state = 4;
                 }
                 // Signalling the event wakes the thread blocked in Wait.
-                void* hWait = (void*)_hWait;
-                WinSnmpNative.SetEvent(hWait);
+                WinSnmpNative.SetEvent((void*)_hWait);
             }
         }
 
@@ -149,18 +141,12 @@ namespace DorteTia
 
         internal int GetRequestCount()
         {
-            int n = 0;
-
-            n = _requests.Count;
-            return n;
+            return _requests.Count;
         }
 
         internal SNMPObject Get(int i)
         {
-            SNMPObject @object = null;
-
-            @object = _requests[i];
-            return @object;
+            return _requests[i];
         }
 
         void OnDispose()
@@ -175,10 +161,6 @@ namespace DorteTia
         /// </summary>
         public void Free()
         {
-            System.IDisposable disposable;
-            SNMPObject @object = null;
-
-            @object = null;
             if (!IsTerminated()) {
                 Cancel();
             }
@@ -187,12 +169,9 @@ namespace DorteTia
             FreeHWait();
 
             try {
-                List<SNMPObject>.Enumerator e = _requests.GetEnumerator();
-                while (e.MoveNext()) {
-                    @object = e.Current;
-                    disposable = (System.IDisposable) @object;
-                    if (disposable != null) {
-                        disposable.Dispose();
+                foreach (SNMPObject @object in _requests) {
+                    if (@object != null) {
+                        @object.Dispose();
                     }
                 }
             }
@@ -254,7 +233,7 @@ namespace DorteTia
 
         public List<SNMPObject> Results
         {
-            get { List<SNMPObject> rv = _results; return rv; }
+            get { return _results; }
         }
             
         /// <summary>
@@ -265,9 +244,7 @@ namespace DorteTia
         {
             StringBuilder s = null;
 
-            if (IsTerminated()) {
-            }
-            else {
+            if (!IsTerminated()) {
                 _remoteAgent.Cancel(_requestId);
                 if (SNMPTracer.GetTracer().IsEnabled()) {
                     s = new System.Text.StringBuilder();
@@ -279,8 +256,7 @@ namespace DorteTia
                 FreeHVbl();
                 _error = SNMPException.Error.NO_ERROR;
                 _state = 6;
-                void* hWait = (void*)_hWait;
-                WinSnmpNative.SetEvent(hWait);
+                WinSnmpNative.SetEvent((void*)_hWait);
             }
         }
 
@@ -292,13 +268,10 @@ namespace DorteTia
         {
             SNMPException exc = null;
             StringBuilder s = null;
-            string requestIdText;
-            string timeoutText;
             uint r;
 
             r = WinSnmpNative.WaitForSingleObject((void*)_hWait, timeout);
-            void* hWait = (void*)_hWait;
-            WinSnmpNative.ResetEvent(hWait);
+            WinSnmpNative.ResetEvent((void*)_hWait);
 
             _remoteAgent.Cancel(_requestId);
             FreeHPdu();
@@ -322,9 +295,7 @@ namespace DorteTia
                 _error = SNMPException.Error.NO_ERROR;
                 if (SNMPTracer.GetTracer().IsEnabled()) {
                     s = new System.Text.StringBuilder();
-                    requestIdText = this._requestId.ToString();
-                    timeoutText = timeout.ToString();
-                    s.Append("rx < timeout(").Append(requestIdText).Append(", ").Append(timeoutText).Append(")");
+                    s.Append("rx < timeout(").Append(_requestId).Append(", ").Append(timeout).Append(")");
                     SNMPTracer.GetTracer().Trace(s.ToString());
                 }
             }
@@ -339,80 +310,48 @@ namespace DorteTia
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsTerminated()
         {
-            int i;
-            bool rv = true;
-
             // Any state other than 1 (ongoing) counts as terminated, including state 0 before it
             // was sent.
-            i = (_state != RequestState.PENDING) ? 1 : 0;
-            rv = i != 0;
-            return rv;
+            return _state != RequestState.PENDING;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool TimedOut()
         {
-            int i;
-            bool rv = true;
-
-            i = (_state == RequestState.TIMEOUT) ? 1 : 0;
-            rv = i != 0;
-            return rv;
+            return _state == RequestState.TIMEOUT;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool Succeeded()
         {
-            int i;
-            bool rv = true;
-
-            i = (_state == 4) ? 1 : 0;
-            rv = i != 0;
-            return rv;
+            return _state == 4;
         }
 
         public int GetError()
         {
-            int n = 0;
-
-            n = _error;
-            return n;
+            return _error;
         }
 
         public string GetErrorAsString()
         {
-            string s = null;
-
-            s = SNMPManager.PduErrorToStr(_error);
-            return s;
+            return SNMPManager.PduErrorToStr(_error);
         }
 
         public int GetResultCount()
         {
-            int n = 0;
-
-            n = _results.Count;
-            return n;
+            return _results.Count;
         }
 
         public SNMPObject GetResult(int i)
         {
-            SNMPObject @object = null;
-
-            @object = _results[i];
-            return @object;
+            return _results[i];
         }
 
         public string GetDisplayInformation()
         {
             StringBuilder s = null;
             int i;
-            SNMPObject @object = null;
-            SNMPObject @object1 = null;
-            string rv = null;
 
-            @object1 = null;
-            @object = null;
             s = new System.Text.StringBuilder();
             s.Append(SNMPManager.PduTypeToStr(_pduType)).Append(" Request: ");
             switch (_state) {
@@ -441,9 +380,7 @@ namespace DorteTia
             }
             s.Append("(").Append(_error).Append(") [");
             i = 0;
-            List<SNMPObject>.Enumerator requestEnumerator = _requests.GetEnumerator();
-            while (requestEnumerator.MoveNext()) {
-                @object = requestEnumerator.Current;
+            foreach (SNMPObject @object in _requests) {
                 if (i++ > 0) {
                     s.Append(", ");
                 }
@@ -451,17 +388,14 @@ namespace DorteTia
             }
             s.Append("] = [");
             i = 0;
-            List<SNMPObject>.Enumerator valueEnumerator = _results.GetEnumerator();
-            while (valueEnumerator.MoveNext()) {
-                @object1 = valueEnumerator.Current;
+            foreach (SNMPObject @object in _results) {
                 if (i++ > 0) {
                     s.Append(", ");
                 }
-                s.Append(@object1.GetDisplayInformation());
+                s.Append(@object.GetDisplayInformation());
             }
             s.Append("]");
-            rv = s.ToString();
-            return rv;
+            return s.ToString();
         }
 
         /// <summary>
@@ -469,20 +403,12 @@ namespace DorteTia
         /// </summary>
         public SNMPRequest Clone()
         {
-            SNMPRequest re = null;
-            SNMPObject @object = null;
-            SNMPRequest rv = null;
+            SNMPRequest re = new SNMPRequest(_pduType, null, _remoteAgent);
 
-            @object = null;
-            re = new SNMPRequest(_pduType, null, _remoteAgent);
-
-            List<SNMPObject>.Enumerator e = _requests.GetEnumerator();
-            while (e.MoveNext()) {
-                @object = e.Current;
+            foreach (SNMPObject @object in _requests) {
                 re._requests.Add(new SNMPObject(@object));
             }
-            rv = re;
-            return rv;
+            return re;
         }
 
         protected virtual void Dispose(bool disposing)

@@ -34,20 +34,17 @@ namespace DorteTia
         {
             // The batch stores its own clone, so later changes to the caller's request do not
             // affect this batch, and Clear disposes only the clones.
-            SNMPRequest newRequest = request.Clone();
-            _requests.Add(newRequest);
+            _requests.Add(request.Clone());
         }
 
         public int Count()
         {
-            int retVal = _requests.Count;
-            return retVal;
+            return _requests.Count;
         }
 
         public SNMPRequest Get(int i)
         {
-            SNMPRequest retVal = _requests[i];
-            return retVal;
+            return _requests[i];
         }
 
         public void Clear()
@@ -93,7 +90,6 @@ namespace DorteTia
 
         public void Wait(uint timeout)
         {
-            List<SNMPRequest> requests = new List<SNMPRequest>();
             SNMPException notSupportedEx = null;
             StringBuilder buf = null;
             SNMPException ex = null;
@@ -104,7 +100,6 @@ namespace DorteTia
             // before any handle is collected.
             if (_requests.Count > MAXIMUM_WAIT_OBJECTS)
             {
-                requests = null;
                 notSupportedEx = new SNMPErrorException(SNMPException.Error.GENERIC_ERROR, 0, "Cannot wait for that many requests", null, "SNMPRequests.cpp", 60, "Oct  5 2022", "09:53:59", "0.5");
                 SNMPTracer.GetTracer().Trace(notSupportedEx.ToString());
                 System.Diagnostics.EventLog.WriteEntry("SNMPAGENT:Core", notSupportedEx.ToString(), System.Diagnostics.EventLogEntryType.Error);
@@ -112,8 +107,7 @@ namespace DorteTia
             }
             foreach (SNMPRequest r in _requests)
             {
-                requests.Add(r);
-                hWaits[index++] = (IntPtr)r._hWait;
+                hWaits[index++] = r._hWait;
             }
             // Waits for all handles at once, so this returns only when every request has signalled
             // or the timeout expires; an empty batch has nothing to wait for.
@@ -126,7 +120,7 @@ namespace DorteTia
             {
                 // Each event is reset and its request cancelled whether or not it signalled, so
                 // the handles can be reused by a later execute and late replies are dropped.
-                ResetEvent((IntPtr)r._hWait);
+                ResetEvent(r._hWait);
                 r._remoteAgent.Cancel(r._requestId);
                 r.FreeHPdu();
                 r.FreeHVbl();
@@ -156,7 +150,6 @@ namespace DorteTia
                 // left to act on.
                 r._requestId = 0;
             }
-            requests = null;
             // The exception is thrown only after every request has been cleaned up, so no request
             // is left holding its PDU or variable bindings.
             if (idx == WAIT_FAILED)

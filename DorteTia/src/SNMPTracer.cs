@@ -24,8 +24,7 @@ namespace DorteTia {
 
         public static SNMPTracer GetTracer()
         {
-            var tr = _snmpTracer;
-            return tr;
+            return _snmpTracer;
         }
 
         public void Enable(bool on)
@@ -35,8 +34,7 @@ namespace DorteTia {
 
         public bool IsEnabled()
         {
-            bool on = _isActive;
-            return on;
+            return _isActive;
         }
 
         /// <summary>

@@ -35,16 +35,14 @@ namespace DorteTia
         public SNMPTrap Clone()
         {
             // Returns null, so callers must not dereference the result.
-            SNMPTrap that = null;
-            return that;
+            return null;
         }
 
         /// <summary> Gets information about the trap. Pattern. </summary> 
 		public string GetDisplayInformation()
 		{
 			// Returns null rather than the pattern text.
-			string str = null;
-			return str;
+			return null;
 		}
 
 
