@@ -29,57 +29,42 @@ namespace DorteTia {
             SNMPRequest req = null;
             List<SNMPObject> reqobjs = null;
             List<SNMPObject> res = null;
-            SNMPObject obj = null;
 
-            reqobjs = null;
-            res = null;
-            string o = null;
-            obj = null;
-            req = null;
-            obj = null;
+            SNMPTracer.GetTracer().Enable(enableTrace);
+            SNMPRemoteAgent agent = new SNMPRemoteAgent(host, community, (uint)port, null);
 
-            try
+            res = new List<SNMPObject>();
+            reqobjs = new List<SNMPObject>();
+
+            foreach (string oid in oids)
             {
-                SNMPTracer.GetTracer().Enable(enableTrace);
-                SNMPRemoteAgent agent = new SNMPRemoteAgent(host, community, (uint)port, null);
-
-                obj = null;
-                res = new List<SNMPObject>();
-                reqobjs = new List<SNMPObject>();
-
-                foreach (string oid in oids)
-                {
-                    o = oid;
-                    obj = new SNMPObject(o);
-                    reqobjs.Add(obj);
-                }
-
-                try {
-                    req = new SNMPRemoteAgentGetRequest(reqobjs, null);
-                    req.Execute(agent);
-                    // The caller-supplied int timeout is cast to uint, so a negative value becomes
-                    // a very large wait.
-                    req.Wait((uint)tmo);
-
-                    if (req.GetResultCount() > 0) {
-                        res.AddRange(req.Results);
-                    }
-                    return res;
-                }
-                finally {
-                    // Each request object is freed through its Request back-reference, which the
-                    // request sets when it takes the object.
-                    foreach (SNMPObject obj2 in reqobjs) {
-                        obj2.Request.Free();
-                    }
-                    // The results were copied out, so the request and the agent go here, as in Walk.
-                    if (req != null) {
-                        req.Dispose();
-                    }
-                    agent.Dispose();
-                }
+                reqobjs.Add(new SNMPObject(oid));
             }
-            finally {}
+
+            try {
+                req = new SNMPRemoteAgentGetRequest(reqobjs, null);
+                req.Execute(agent);
+                // The caller-supplied int timeout is cast to uint, so a negative value becomes
+                // a very large wait.
+                req.Wait((uint)tmo);
+
+                if (req.GetResultCount() > 0) {
+                    res.AddRange(req.Results);
+                }
+                return res;
+            }
+            finally {
+                // Each request object is freed through its Request back-reference, which the
+                // request sets when it takes the object.
+                foreach (SNMPObject obj in reqobjs) {
+                    obj.Request.Free();
+                }
+                // The results were copied out, so the request and the agent go here, as in Walk.
+                if (req != null) {
+                    req.Dispose();
+                }
+                agent.Dispose();
+            }
         }
         /// <summary>
         /// Walks with repeated GETNEXT calls, feeding each returned OID into the next request,
@@ -93,62 +78,58 @@ namespace DorteTia {
         {
             List<SNMPObject> reqobjs = null;
             bool cont = true;
-            string lexOid = null;
 
             SNMPTracer.GetTracer().Enable(enableTrace);
             SNMPRemoteAgent agent = new SNMPRemoteAgent(host, community, (uint)port, null);
 
-            cont = true;
             int resNb = 0;
-            lexOid = oid;
+            string lexOid = oid;
 
             // The prefix limit is skipped for OIDs of three characters or fewer and for "0.0" and
             // "1.1", so those walk without a subtree bound.
             bool lexLimit = lexOid.Length > 3 && !lexOid.Equals("0.0") && !lexOid.Equals("1.1");
-            DateTime now = DateTime.Now;
-            long ticks = now.Ticks;
+            long ticks = DateTime.Now.Ticks;
 
-            List<SNMPObject> res2 = null;
-            SNMPObject firstobj = null;
-            SNMPRequest req2 = null;
+            List<SNMPObject> results = null;
+            SNMPObject requestObject = null;
+            SNMPRequest request = null;
             int i;
             bool hasError = false;
             value = null;
             try {
-                res2 = new List<SNMPObject>();
+                results = new List<SNMPObject>();
                 while (cont && resNb < maxResults) {
-                    firstobj = new SNMPObject(oid);
+                    requestObject = new SNMPObject(oid);
                     reqobjs = new List<SNMPObject>();
-                    reqobjs.Add(firstobj);
-                    req2 = new SNMPRemoteAgentGetNextRequest(reqobjs, null);
+                    reqobjs.Add(requestObject);
+                    request = new SNMPRemoteAgentGetNextRequest(reqobjs, null);
 
                     try {
-                        req2.Execute(agent);
-                        req2.Wait((uint)tmo);
+                        request.Execute(agent);
+                        request.Wait((uint)tmo);
 
-                        DateTime now2 = DateTime.Now;
                         // Ticks are 100 ns, so dividing by 10000 gives milliseconds: 25,000,000
                         // ticks is 2500 ms, compared against GlobalTimeout.
-                        long elap2 = (now2.Ticks - ticks) / 10000;
-                        if (elap2 > GlobalTimeout) {
+                        long elapsed = (DateTime.Now.Ticks - ticks) / 10000;
+                        if (elapsed > GlobalTimeout) {
                             throw new System.TimeoutException(string.Format("Global timeout walking on host {0}, oid = {1}, community = {2}, timeout = {3}, port = {4}", host, oid, community, tmo, port));
                         }
 
-                        if (req2.Succeeded()) {
+                        if (request.Succeeded()) {
                         }
-                        else if (req2.TimedOut()) {
-                            value = "Problem reading next oid\r\n" + req2.GetErrorAsString();
+                        else if (request.TimedOut()) {
+                            value = "Problem reading next oid\r\n" + request.GetErrorAsString();
                             hasError = true;
                         }
-                        else if (req2.GetError() == SNMPManager.SNMP_PDU_ERROR_NOSUCHNAME) { // noSuchName => stop walk
+                        else if (request.GetError() == SNMPManager.SNMP_PDU_ERROR_NOSUCHNAME) { // noSuchName => stop walk
                             hasError = true;
                         }
                         else {
-                            value = "Problem reading next oid\r\n" + req2.GetErrorAsString();
+                            value = "Problem reading next oid\r\n" + request.GetErrorAsString();
                             hasError = true;
                         }
 
-                        if (!hasError && req2.GetResultCount() > 0) {
+                        if (!hasError && request.GetResultCount() > 0) {
                             cont = true;
                         }
                         else {
@@ -156,18 +137,18 @@ namespace DorteTia {
                         }
                         i = 0;
 
-                        while (cont && i < req2.GetResultCount()) {
+                        while (cont && i < request.GetResultCount()) {
                             {
-                                oid = req2.GetResult(i).OID;
+                                oid = request.GetResult(i).OID;
 
                                 if (compareSmaller) {
                                     // Stops when the returned OID does not sort after the
                                     // requested one, so an agent that loops or goes backwards
                                     // cannot keep the walk running.
-                                    cont = cont & (firstobj.CompareOID(oid) < 0);
+                                    cont = cont & (requestObject.CompareOID(oid) < 0);
                                 }
                                 if (compareEqual) {
-                                    cont = cont & (firstobj.CompareOID(oid) != 0);
+                                    cont = cont & (requestObject.CompareOID(oid) != 0);
                                 }
                                 if (lexLimit) {
                                     cont = cont & (oid.Length >= lexOid.Length && oid.Substring(0, lexOid.Length).Equals(lexOid)
@@ -176,10 +157,10 @@ namespace DorteTia {
                                 // The agent name is copied before Request is cleared below,
                                 // because the address is no longer reachable through it
                                 // afterwards.
-                                req2.GetResult(i)._address = req2.GetResult(i).Request._remoteAgent._name;
+                                request.GetResult(i)._address = request.GetResult(i).Request._remoteAgent._name;
 
-                                req2.GetResult(i).Request = null;
-                                var oldRequest = req2.GetResult(i).Request;
+                                request.GetResult(i).Request = null;
+                                var oldRequest = request.GetResult(i).Request;
                                 if (oldRequest != null) {
                                     oldRequest.Dispose();
                                 }
@@ -190,15 +171,15 @@ namespace DorteTia {
                         // A batch that broke a limit is dropped as a whole, so results outside the
                         // subtree are never returned.
                         if (cont) {
-                            res2.AddRange(req2.Results);
+                            results.AddRange(request.Results);
                             // resNb counts whole batches, so the result count can exceed
                             // maxResults by up to one batch.
-                            resNb = resNb + req2.Results.Count;
+                            resNb = resNb + request.Results.Count;
                         }
                     }
                     finally {
-                        if (req2 != null) {
-                            req2.Dispose();
+                        if (request != null) {
+                            request.Dispose();
                         }
                     }
                 }
@@ -209,7 +190,7 @@ namespace DorteTia {
                 }
                 agent = null;
             }
-            return res2;
+            return results;
         }
 
         public static List<SNMPObject> Set(string oid, string host, string community, int port, string value, bool enableTrace, int tmo, int type)
