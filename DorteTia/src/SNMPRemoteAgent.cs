@@ -81,17 +81,10 @@ namespace DorteTia
         {
             SNMPRequest rv = null;
 
-            Monitor.Enter(_requests);
-            try {
+            lock (_requests) {
                 if (_requests.ContainsKey(id)) {
                     rv = _requests[id];
                 }
-                else {
-                    rv = null;
-                }
-            }
-            finally {
-                Monitor.Exit(_requests);
             }
             return rv;
         }
@@ -129,14 +122,10 @@ namespace DorteTia
             }
             // Monitor is reentrant, so Cancel's Get can take the same lock while this loop holds
             // it; the loop runs over a copy, as Cancel removes each id from the map.
-            Monitor.Enter(_requests);
-            try {
+            lock (_requests) {
                 foreach (KeyValuePair<int, SNMPRequest> entry in new Dictionary<int, SNMPRequest>(_requests)) {
                     Cancel(entry.Key);
                 }
-            }
-            finally {
-                Monitor.Exit(_requests);
             }
         }
 

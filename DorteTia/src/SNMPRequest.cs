@@ -33,15 +33,11 @@ namespace DorteTia
         internal unsafe void FreeHPdu()
         {
             if (_hPdu != System.IntPtr.Zero) {
-                Monitor.Enter(this.GetType());
-                try {
+                lock (this.GetType()) {
                     if (_hPdu != System.IntPtr.Zero) {
                         WinSnmpNative.SnmpFreePdu((void*)_hPdu);
                         _hPdu = System.IntPtr.Zero;
                     }
-                }
-                finally {
-                    Monitor.Exit(this.GetType());
                 }
             }
         }
