@@ -25,7 +25,7 @@ namespace DorteTia
             _requests = new List<SNMPRequest>();
         }
 
-        private void InternalCtor()
+        private void OnDispose()
         {
             Clear();
         }
@@ -193,7 +193,7 @@ namespace DorteTia
             if (disposing)
             {
                 // Free your managed resources.
-                InternalCtor();
+                OnDispose();
             }
         }
 
