@@ -7,7 +7,6 @@ namespace XamlSamples
     using System.Activities.Statements;
     using DorteTia.SNMPActivities;
     using System.Collections.ObjectModel;
-    using System.Collections.ObjectModel;
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Data.SqlClient;
@@ -16,12 +15,10 @@ namespace XamlSamples
     using System.Net.NetworkInformation;
     using System.IO;
     using System.Reflection;
-    using System.Diagnostics;
     using TaskSchedulerInterop;
     using System.Windows.Markup;
     using System.Xaml;
     using System.Windows;
-    using DorteTia.SNMPActivities;
     
     public class Printer
     {

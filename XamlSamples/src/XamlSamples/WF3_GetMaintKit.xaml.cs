@@ -14,12 +14,10 @@ namespace XamlSamples
     using System.Net.NetworkInformation;
     using System.IO;
     using System.Reflection;
-    using System.Diagnostics;
     using TaskSchedulerInterop;
     using System.Windows.Markup;
     using System.Xaml;
     using System.Windows;
-    using DorteTia.SNMPActivities;
     
     [System.Runtime.InteropServices.ComVisibleAttribute(false)]
     public class WF3_GetMaintKit : System.Activities.Activity, System.ComponentModel.ISupportInitialize

@@ -8,7 +8,6 @@ namespace XamlStaticHelperNamespace
     using DorteTia.SNMPActivities;
     using System.Collections.Generic;
     using System.Data.SqlClient;
-    using System.Collections.Generic;
     using System.Management;
     using System.Net.NetworkInformation;
     using System.Reflection;
@@ -16,7 +15,6 @@ namespace XamlStaticHelperNamespace
     using System.Windows.Markup;
     using System.Xaml;
     using System.Windows;
-    using DorteTia.SNMPActivities;
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("XamlBuildTask", "4.0.0.0")]
     internal class _XamlStaticHelper
