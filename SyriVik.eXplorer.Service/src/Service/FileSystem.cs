@@ -80,7 +80,7 @@ namespace SyriVik.eXplorer.Service
                         keepDeletingFiles = false;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     keepDeletingFiles = false;
                 }

@@ -56,7 +56,7 @@ namespace SyriVik.eXplorer.Service
             {
                 systemName = System.Environment.MachineName;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 LoggingService.Log.Debug("Cannot obtain MachineName.");
             }

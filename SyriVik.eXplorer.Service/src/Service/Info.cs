@@ -80,7 +80,7 @@ namespace SyriVik.eXplorer.Service
             {
                 systemName = System.Environment.MachineName;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 LoggingService.Log.Debug("Cannot obtain MachineName.");
             }
@@ -124,7 +124,7 @@ namespace SyriVik.eXplorer.Service
             {
                 systemName = System.Environment.MachineName;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 LoggingService.Log.Debug("Cannot obtain MachineName.");
             }
