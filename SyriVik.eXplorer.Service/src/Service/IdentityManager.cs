@@ -139,7 +139,7 @@ namespace SyriVik.eXplorer.Service
             // returns through its catch.
             ExplorerSettings explorerSettings = null;
             var systemName = "";
-            const string what = "SyriVik.eXplorer.Identity.exe";
+            const string component = "SyriVik.eXplorer.Identity.exe";
             try
             {
                 explorerSettings = _settingsManager.LoadExplorerSettings();
@@ -155,7 +155,7 @@ namespace SyriVik.eXplorer.Service
                 // The identity program and every other executable and library that CopyAll below
                 // copies are trust-checked first.
                 var extract = new DirectoryInfo(@"Update\Extract");
-                foreach (var checkedComponent in new[] { what }.Concat(extract.GetFiles("*.*", SearchOption.AllDirectories)
+                foreach (var checkedComponent in new[] { component }.Concat(extract.GetFiles("*.*", SearchOption.AllDirectories)
                     .Where(f => f.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase) || f.Extension.Equals(".dll", StringComparison.OrdinalIgnoreCase))
                     .Select(f => f.FullName.Substring(extract.FullName.Length + 1))).Distinct())
                 {
@@ -217,7 +217,7 @@ namespace SyriVik.eXplorer.Service
 
                 try
                 {
-                    var requestUrl = $"{explorerSettings.WebServerUrl}PostIdentity?systemname={systemName}&identifier={explorerSettings.Identifier}&component={what}&status=replace&message=ok";
+                    var requestUrl = $"{explorerSettings.WebServerUrl}PostIdentity?systemname={systemName}&identifier={explorerSettings.Identifier}&component={component}&status=replace&message=ok";
                     _webServices.DoRequest(
                         action: "request",
                         requestUrl: requestUrl,

@@ -55,13 +55,13 @@ namespace SyriVik.eXplorer.Service
 
                 var settings = _settingsManager.LoadExplorerSettings();
 
-                var path = $"{settings.WebServerUrl}DownloadServiceUpdate?systemname={machineName}&identifier={settings.Identifier}";
+                var url = $"{settings.WebServerUrl}DownloadServiceUpdate?systemname={machineName}&identifier={settings.Identifier}";
                 var outputFilePath = Path.Combine(Path.Combine(Environment.CurrentDirectory, "Update"),
                     "SyriVik.eXplorer.Service.Update.zip");
 
-                LoggingService.Log.Debug($"Requesting to {path}.");
+                LoggingService.Log.Debug($"Requesting to {url}.");
 
-                _webServices.DoRequest("downloadfile", path, settings.HasProxy ? settings.ProxyServerAndPortLegacy : "",outputFilePath, settings.HasProxyAuth ? settings.ProxyUsername : "", settings.HasProxyAuth ? settings.ProxyPasswordEncrypted : "", settings.IsServiceUser, "", null);
+                _webServices.DoRequest("downloadfile", url, settings.HasProxy ? settings.ProxyServerAndPortLegacy : "",outputFilePath, settings.HasProxyAuth ? settings.ProxyUsername : "", settings.HasProxyAuth ? settings.ProxyPasswordEncrypted : "", settings.IsServiceUser, "", null);
 
                 LoggingService.Log.Debug("Extracting files ...");
                 using (var zip = ZipFile.Read(outputFilePath))
@@ -300,7 +300,7 @@ namespace SyriVik.eXplorer.Service
         {
             try
             {
-                var updaterRunProcessStartInfo = new ProcessStartInfo
+                var managerProcessStartInfo = new ProcessStartInfo
                 {
                     WorkingDirectory = ".",
                     FileName = "SyriVik.eXplorer.Service.Manager.exe",
@@ -308,9 +308,9 @@ namespace SyriVik.eXplorer.Service
                     UseShellExecute = false
                 };
                 
-                LoggingService.Log.Debug($"Running {updaterRunProcessStartInfo.FileName}");
+                LoggingService.Log.Debug($"Running {managerProcessStartInfo.FileName}");
 
-                _process.Start(updaterRunProcessStartInfo);
+                _process.Start(managerProcessStartInfo);
                 _process.WaitForExit(30000);
                 return _process.ExitCode;
             }
@@ -326,7 +326,7 @@ namespace SyriVik.eXplorer.Service
         {
             try
             {
-                var updaterRunProcessStartInfo = new ProcessStartInfo
+                var managerProcessStartInfo = new ProcessStartInfo
                 {
                     WorkingDirectory = ".",
                     FileName = "SyriVik.eXplorer.Service.Manager.exe",
@@ -334,9 +334,9 @@ namespace SyriVik.eXplorer.Service
                     UseShellExecute = false
                 };
                 
-                LoggingService.Log.Debug($"Running {updaterRunProcessStartInfo.FileName}");
+                LoggingService.Log.Debug($"Running {managerProcessStartInfo.FileName}");
 
-                _process.Start(updaterRunProcessStartInfo);
+                _process.Start(managerProcessStartInfo);
                 _process.WaitForExit(30000);
                 return _process.ExitCode;
             }
