@@ -27,14 +27,12 @@ namespace DorteTia {
                                            string host, string community, int port, bool enableTrace, int tmo)
         {
             SNMPRequest req = null;
-            List<SNMPObject> reqobjs = null;
-            List<SNMPObject> res = null;
 
             SNMPTracer.GetTracer().Enable(enableTrace);
             SNMPRemoteAgent agent = new SNMPRemoteAgent(host, community, (uint)port, null);
 
-            res = new List<SNMPObject>();
-            reqobjs = new List<SNMPObject>();
+            List<SNMPObject> res = new List<SNMPObject>();
+            List<SNMPObject> reqobjs = new List<SNMPObject>();
 
             foreach (string oid in oids)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Text;
 
 namespace DorteTia
@@ -10,12 +9,6 @@ namespace DorteTia
         private const int MAXIMUM_WAIT_OBJECTS = 64;
         internal const uint INFINITE = 0xFFFFFFFF;
         internal const uint WAIT_FAILED = 0xFFFFFFFF;
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern uint WaitForMultipleObjects(uint nCount, IntPtr[] lpHandles, bool bWaitAll, uint dwMilliseconds);
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool ResetEvent(IntPtr hEvent);
 
         // Data members
         protected List<SNMPRequest> _requests;
@@ -88,7 +81,7 @@ namespace DorteTia
             }
         }
 
-        public void Wait(uint timeout)
+        public unsafe void Wait(uint timeout)
         {
             SNMPException notSupportedEx = null;
             StringBuilder buf = null;
@@ -115,12 +108,12 @@ namespace DorteTia
             {
                 return;
             }
-            uint idx = WaitForMultipleObjects((uint)_requests.Count, hWaits, true, timeout);
+            uint idx = WinSnmpNative.WaitForMultipleObjects((uint)_requests.Count, hWaits, true, timeout);
             foreach (SNMPRequest r in _requests)
             {
                 // Each event is reset and its request cancelled whether or not it signalled, so
                 // the handles can be reused by a later execute and late replies are dropped.
-                ResetEvent(r._hWait);
+                WinSnmpNative.ResetEvent((void*)r._hWait);
                 r._remoteAgent.Cancel(r._requestId);
                 r.FreeHPdu();
                 r.FreeHVbl();

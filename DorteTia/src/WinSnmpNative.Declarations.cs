@@ -139,6 +139,9 @@ namespace DorteTia
 		[DllImport("kernel32.dll")]
 		internal static extern int ResetEvent(void* hEvent);
 
+		[DllImport("kernel32.dll", SetLastError = true)]
+		internal static extern uint WaitForMultipleObjects(uint nCount, IntPtr[] lpHandles, bool bWaitAll, uint dwMilliseconds);
+
 		[DllImport("kernel32.dll")]
 		internal static extern uint WaitForSingleObject(void* hHandle, uint dwMilliseconds);
 
